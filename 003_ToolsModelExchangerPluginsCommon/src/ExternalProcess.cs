@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Tools.ModelExchanger.Plugins.Common
+{
+  public class ExternalProcess
+  {
+    private readonly ReaderWriterLockSlim errorsBuilderSync = new ReaderWriterLockSlim();
+    private StringBuilder errorsBuilder = new StringBuilder();
+
+    private readonly ReaderWriterLockSlim outputBuilderSync = new ReaderWriterLockSlim();
+    private StringBuilder outputBuilder = new StringBuilder();
+
+    private Process _process;
+
+    public event EventHandler<ExternalProcessEventArgs> OnOutputAdded;
+
+    public event EventHandler<ExternalProcessExitEventArgs> OnProcessExit;
+
+    public string Output
+    {
+      get
+      {
+        try
+        {
+          outputBuilderSync.EnterReadLock();
+          return outputBuilder.ToString();
+        }
+        finally
+        {
+          outputBuilderSync.ExitReadLock();
+        }
+      }
+    }
+
+    public event EventHandler<ExternalProcessEventArgs> OnErrorAdded;
+
+    public string Errors
+    {
+      get
+      {
+        try
+        {
+          errorsBuilderSync.EnterReadLock();
+          return errorsBuilder.ToString();
+        }
+        finally
+        {
+          errorsBuilderSync.ExitReadLock();
+        }
+      }
+    }
+
+    /// <summary>
+    /// Kills the running process and raises OnProcessExit with the given result, or with the
+    /// collected text and exit code -1 when none is given; does nothing when no process is running.
+    /// </summary>
+    public async Task Cancel(Result? result = null)
+    {
+      await Task.Run(() =>
+      {
+        if (_process != null)
+        {
+          _process.Kill();
+          _process.Dispose();
+          _process = null;
+          result ??= new Result
+          {
+            Output = Output,
+            Errors = Errors,
+            ExitCode = -1
+          };
+          OnProcessExit?.Invoke(this, new ExternalProcessExitEventArgs(result.Value));
+        }
+      });
+    }
+
+    public Task<Result> Run(string executable, List<string> arguments)
+    {
+      // The task completes once, either when a previous process is still running (with exit code
+      // -1) or when the new process exits; a later SetResult on the same source throws.
+      var tcs = new TaskCompletionSource<Result>();
+
+      // A still-running process is only reported as terminated here, not killed; it keeps running
+      // and is replaced below.
+      if (_process != null)
+      {
+        var terminationResult = new Result
+        {
+          Output = Output,
+          Errors = Errors,
+          ExitCode = -1
+        };
+
+        tcs.SetResult(terminationResult);
+
+        OnProcessExit?.Invoke(this, new ExternalProcessExitEventArgs(terminationResult));
+      }
+
+      // Fresh builders are swapped in, so text from an earlier run never appears in this run's
+      // Output or Errors.
+      outputBuilder = new StringBuilder();
+      errorsBuilder = new StringBuilder();
+
+      _process = new Process
+      {
+        StartInfo =
+        {
+          FileName = executable,
+          WorkingDirectory = Path.GetDirectoryName(executable),
+          Arguments = string.Join(" ", arguments),
+          UseShellExecute = false,
+          RedirectStandardOutput = true,
+          RedirectStandardError = true
+        },
+        EnableRaisingEvents = true
+      };
+
+      // Exited only fires because EnableRaisingEvents is set; the result is built before disposal,
+      // so ExitCode and the collected text are still readable.
+      _process.Exited += (sender, e) =>
+      {
+        var result = new Result
+        {
+          Output = Output,
+          Errors = Errors,
+          ExitCode = _process.ExitCode
+        };
+        tcs.SetResult(result);
+
+        OnProcessExit?.Invoke(this, new ExternalProcessExitEventArgs(result));
+
+        // Clearing the field lets the next Run or Cancel treat this instance as idle.
+        _process.Dispose();
+        _process = null;
+      };
+
+      _process.OutputDataReceived += (sender, e) =>
+      {
+        try
+        {
+          outputBuilderSync.EnterWriteLock();
+          // A null Data line is still appended as an empty line, so Output can end with an extra
+          // newline.
+          outputBuilder.Append($"{e.Data}\n");
+        }
+        finally
+        {
+          // Subscribers are notified after the write lock is released, so a handler that reads
+          // Output does not block on this lock.
+          outputBuilderSync.ExitWriteLock();
+          OnOutputAdded?.Invoke(this, new ExternalProcessEventArgs(e.Data ?? string.Empty));
+        }
+      };
+
+      _process.ErrorDataReceived += (sender, e) =>
+      {
+        try
+        {
+          errorsBuilderSync.EnterWriteLock();
+          // Unlike output, empty or null error lines are dropped and raise no event.
+          if (!string.IsNullOrEmpty(e.Data))
+          {
+            errorsBuilder.Append($"{e.Data}\n");
+          }
+        }
+        finally
+        {
+          errorsBuilderSync.ExitWriteLock();
+          if (!string.IsNullOrEmpty(e.Data))
+          {
+            OnErrorAdded?.Invoke(this, new ExternalProcessEventArgs(e.Data));
+          }
+        }
+      };
+
+      // Asynchronous reading must begin after Start; until then the redirected streams are not
+      // read.
+      _process.Start();
+      _process.BeginOutputReadLine();
+      _process.BeginErrorReadLine();
+
+      return tcs.Task;
+    }
+
+    public struct Result
+    {
+      public string Output { get; set; }
+      public string Errors { get; set; }
+      public int ExitCode { get; set; }
+    }
+
+    public class ExternalProcessEventArgs : EventArgs
+    {
+      /// <summary>
+      /// Hides EventArgs.Empty so the shared instance carries an empty Text.
+      /// </summary>
+      public static readonly new ExternalProcessEventArgs Empty = new ExternalProcessEventArgs();
+
+      public string Text { get; set; }
+
+      public ExternalProcessEventArgs()
+      {
+        Text = "";
+      }
+
+      public ExternalProcessEventArgs(string text)
+      {
+        Text = text;
+      }
+    }
+
+    public class ExternalProcessExitEventArgs : EventArgs
+    {
+      public static readonly new ExternalProcessExitEventArgs Empty = new ExternalProcessExitEventArgs();
+
+      public Result Result { get; set; }
+
+      public ExternalProcessExitEventArgs()
+      {
+        // A default exit reports empty text and exit code -1, the same code used for termination
+        // and cancelling.
+        Result = new Result { Output = "", Errors = "", ExitCode = -1 };
+      }
+
+      public ExternalProcessExitEventArgs(Result result)
+      {
+        Result = result;
+      }
+    }
+  }
+}
