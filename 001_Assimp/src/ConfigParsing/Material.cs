@@ -105,7 +105,7 @@ namespace Assimp.ConfigParsing
     /// <summary>
     /// Material class to handle processing of materials
     /// </summary>
-    public class Material
+    public class Material : IConfigData
     {
         public Entry _entry = Entry.Zero;
         public float _specularPower;
