@@ -1045,12 +1045,14 @@ namespace Assimp
                     Path.AltDirectorySeparatorChar.ToString()
                 };
 
-                var directories = modelFilePath.Split(
+                // The walk starts at the path's root (already parsed above), so each step names
+                // the next folder down the file's own path.
+                var directories = modelFilePath.Substring(modelRootDirectory.Length).Split(
                     separators,
                     System.StringSplitOptions.RemoveEmptyEntries
                 );
 
-                string directoryTree = "";
+                string directoryTree = modelRootDirectory;
                 foreach (var directory in directories)
                 {
                     directoryTree = Path.Combine(directoryTree, directory);

@@ -255,6 +255,16 @@ namespace Assimp.ConfigParsing
                 ConfigParser.SetFilePath(_entry, filepath);
             }
 
+            ShareEntry();
+
+            return this;
+        }
+
+        /// <summary>
+        /// Hands the root entry to every handler, after Create and after Open.
+        /// </summary>
+        private void ShareEntry()
+        {
             // Every handler that was given shares this one root entry, so a value written through
             // any of them lands in the same tree.
             if (_model != null) { _model._entry = _entry; }
@@ -269,8 +279,6 @@ namespace Assimp.ConfigParsing
             if (_skeleton != null) { _skeleton._entry = _entry; }
 
             if (_configCpp != null) { _configCpp._entry = _entry; }
-
-            return this;
         }
 
         /// <summary>
@@ -352,6 +360,7 @@ namespace Assimp.ConfigParsing
 
             // SetFile runs after the update, tying the root to the parsed file's entry.
             ConfigParser.SetFile(_entry, entry);
+            ShareEntry();
 
             return this;            
         }

@@ -139,6 +139,20 @@ namespace Assimp.ConfigParsing
         /// <returns></returns>
         public bool AddStage(string name, Stage stage)
         {
+            if (!WriteStage(name, stage)) { return false; }
+
+            // The stage is added to _stages only after every write succeeded; a name already in
+            // the dictionary makes Add throw.
+            _stages.Add(name, stage);
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the stage's class, texture, uvSource and uvTransform into the tree; _stages is
+        /// left as it is.
+        /// </summary>
+        private bool WriteStage(string name, Stage stage)
+        {
             // Each stage becomes a class of the given name under the material root.
             var entry = ConfigParser.AddClass(_entry, name);
             if (Entry.Zero == entry) { return false; }
@@ -171,10 +185,6 @@ namespace Assimp.ConfigParsing
                 if (Entry.Zero == ConfigParser.CreateArray(uvEntry, "pos", stage._uvTransform._pos)) { return false; }
             }
 
-            // Add entry before returning.
-            _stages.Add(name, stage);
-            // The stage is added to _stages only after every write succeeded; a name already in
-            // the dictionary makes Add throw.
             return true;
         }
 
@@ -226,13 +236,14 @@ namespace Assimp.ConfigParsing
                 if (IntPtr.Zero == ConfigParser.AddTextValue(_entry, "surfaceInfo", _surfaceInfo)) { return false; }
             }
 
-            // Generate goes through AddStage, which adds to _stages again; if it runs over stages
-            // already held there, Add throws on the duplicate key.
+            // Each stage is written once: one that AddStage already wrote to this tree is skipped.
             foreach (var item in _stages)
             {
+                if (Entry.Zero != ConfigParser.FindEntryNoInheritance(_entry, item.Key)) { continue; }
+
                 // The first stage that fails stops the loop and returns false, so later stages are
                 // not written.
-                if (!AddStage(item.Key, item.Value)) { return false; }
+                if (!WriteStage(item.Key, item.Value)) { return false; }
             }
 
             return true;

@@ -61,7 +61,8 @@ namespace Assimp.ConfigParsing
                 return Entry.Zero;
             }
 
-            var sectionEntryPointer = ConfigParser.FindEntry((IntPtr)modelEntry, "sections");
+            // Only the model's own array: an inherited one belongs to the base model.
+            var sectionEntryPointer = ConfigParser.FindEntryNoInheritance((IntPtr)modelEntry, "sections");
             if (IntPtr.Zero == sectionEntryPointer)
             {
                 ConfigParser.Logger("Could not find \"sections\" entry, adding it.");
@@ -109,7 +110,7 @@ namespace Assimp.ConfigParsing
             }
 
             // Find the "sections" entry
-            var sectionEntryPointer = ConfigParser.FindEntry(classEntryPointer, "sections");
+            var sectionEntryPointer = ConfigParser.FindEntryNoInheritance(classEntryPointer, "sections");
             if (IntPtr.Zero == sectionEntryPointer)
             {
                 ConfigParser.Logger("Could not find \"sections\" entry, adding it.");

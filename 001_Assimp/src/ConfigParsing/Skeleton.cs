@@ -16,8 +16,27 @@ namespace Assimp.ConfigParsing
             return _skeletonEntries.ContainsKey(name);
         }
 
+        /// <summary>
+        /// Fills the lookup from the classes under CfgSkeletons, the way Model.ParseModels reads
+        /// CfgModels.
+        /// </summary>
         public void Parse()
         {
+            var cfgSkeletonsEntryPointer = ConfigParser.FindEntry(_entry, "CfgSkeletons");
+            if (Entry.Zero == cfgSkeletonsEntryPointer)
+            {
+                ConfigParser.Logger("Could not find CfgSkeletons entry.");
+                return;
+            }
+
+            var numberOfEntries = ConfigParser.GetEntryCount(cfgSkeletonsEntryPointer);
+            for (ulong i = 0; i < numberOfEntries; i++)
+            {
+                var skeletonEntryPointer = ConfigParser.GetEntry(cfgSkeletonsEntryPointer, i);
+                var skeletonName = ConfigParser.IntPtrToString(ConfigParser.GetName(skeletonEntryPointer));
+                if (string.IsNullOrEmpty(skeletonName)) continue;
+                _skeletonEntries[skeletonName] = skeletonEntryPointer;
+            }
         }
     }
 
