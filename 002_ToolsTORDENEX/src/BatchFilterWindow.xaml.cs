@@ -12,7 +12,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Assimp.ConfigParsing;
 using Tools.ModelExchanger.Plugins.Common;
-using Tools.Logger;
+using Tools.Logging;
 using System.Globalization;
 using System.Collections.ObjectModel;
 using System.IO;

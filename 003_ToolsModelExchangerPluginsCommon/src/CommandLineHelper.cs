@@ -1,4 +1,5 @@
 using System.CommandLine;
+using System.CommandLine.Invocation;
 using System.CommandLine.Parsing;
 using System.Text.RegularExpressions;
 using Tools.ModelExchanger.Plugins.Common;
@@ -217,7 +218,7 @@ namespace Tools.ModelExchanger.Plugins.Common
                 "v",
                 "Enables verbose logging on or off",
                 required: false)
-            .SetDefaultValue(false);
+            .SetDefault(() => false);
 
         /// <summary>
         /// Defines common ascii flag for the command line
@@ -228,7 +229,7 @@ namespace Tools.ModelExchanger.Plugins.Common
                 "a",
                 "Exports as textual FBX if enabled and supported by exporter",
                 required: false)
-            .SetDefaultValue(false);
+            .SetDefault(() => false);
 
         /// <summary>
         /// Defines common forceOverwrite flag for the command line
@@ -239,7 +240,7 @@ namespace Tools.ModelExchanger.Plugins.Common
                 "o",
                 "Overwrites existing file on export or redirects output if false",
                 required: false)
-            .SetDefaultValue(false);
+            .SetDefault(() => false);
         #endregion
 
         #region "Command Line Helper Utilities and Methods"

@@ -1,6 +1,7 @@
 namespace Tools.ModelExchanger.Plugins.Common;
 
 using Tools.Logging;
+using Tools.ModelExchanger.Plugins.Common.Extensions;
 
 /// <summary>
 /// Process-wide hub shared by all plugins; the private constructor plus the lazy field below keep

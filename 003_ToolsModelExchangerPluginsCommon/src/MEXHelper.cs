@@ -116,7 +116,7 @@ namespace Tools.ModelExchanger.Plugins.Common
                 _ => string.Empty
             };
 
-            EventBus.Instance.DoPluginAction(action, pluginName);
+            EventBus.Instance.DoPluginAction(action, pluginName, null);
         }
     }
 }

@@ -432,7 +432,7 @@ public static class CSharpScriptCompilerHelper
                 var metadataReferences = await GetAssemblyReferences(assemblies);
                 // The assembly name comes from the output file name. Here it is not taken from a
                 // source file, as it is in Compile.
-                CSharpCompilation compilation = CSharpCompilation.Create(Path.GetFileName(assemblyFileName), syntaxTrees, metadataReferences: metadataReferences, options: compileOptions);
+                CSharpCompilation compilation = CSharpCompilation.Create(Path.GetFileName(assemblyFileName), syntaxTrees, references: metadataReferences, options: compileOptions);
 
                 using var assemblyStream = new MemoryStream();
                 using var pdbStream = new MemoryStream();

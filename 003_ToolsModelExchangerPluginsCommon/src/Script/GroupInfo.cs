@@ -540,7 +540,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
         /// <returns></returns>
         /// <exception cref="NotImplementedException"></exception>
 #pragma warning disable CS1998
-        public new async Task<TT?> Instantiate<TT>() where TT : class
+        public new async Task<TT?> Instantiate<TT>(bool forceReload = false) where TT : class
         {
             await Task.Yield();
             throw new NotImplementedException("Method unavailable in the Generic variant of this type.");

@@ -279,10 +279,10 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 			this.PluginName = pluginName;
 			// Logs go into a subfolder named after the script. The cache and plugin paths are not
 			// machine specific, and the plugin path uses the hyphenated plugin name.
-			this.LogPath = System.IO.Path.Combine(GetLogPath(pluginName: pluginName, isMachineSpecific: false), name);
+			this.LogPath = System.IO.Path.Combine(GetLogPath(pluginName: pluginName, relative: false), name);
 			this.LogName = pluginName + "\\" + name;
-			this.CachePath = GetCachePath(pluginName, isMachineSpecific: false);
-			this.PluginPath = GetPluginPath(pluginName.Hyphenate(), isMachineSpecific: false);
+			this.CachePath = GetCachePath(pluginName, relative: false);
+			this.PluginPath = GetPluginPath(pluginName.Hyphenate(), relative: false);
 			this.MetadataReferences = metadataReferences != null
 				? new ConcurrentBag<MetadataReference>(metadataReferences)
 				: new ConcurrentBag<MetadataReference>();
@@ -493,14 +493,13 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 			Log.Debug(LogName, string.Format(CultureInfo.InvariantCulture, Tools.ModelExchanger.Plugins.Common.Properties.Resources.CompilingScriptFromXToX, this.CsFileName, this.DllFileName));
 			try
 			{
-				bool success = await CSharpScriptCompilerHelper.Compile(sourceFileName: this.CsFileName,
+				bool success = await CSharpScriptCompilerHelper.Compile(sourceFilePath: this.CsFileName,
 					LogName,
 					logFileName: this.CompileLogFilePath,
-					outputFileName: this.DllFileName,
+					assemblyFileName: this.DllFileName,
 					pdbFileName: this.PdbFileName,
 					this.MetadataReferences,
-					OptimizationLevel.Debug,
-					cancellationToken: null);
+					OptimizationLevel.Debug);
 				if (success)
 				{
 					IsCompiled = true;
@@ -539,7 +538,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 			// The context is created only once and reused across reloads until an unload succeeds.
 			// The weak reference is refreshed on every call so that an unload always watches the
 			// current context.
-			this.LoadContext ??= new AssemblyLoadContext(name: CachePath, pluginPath: PluginPath, assemblyPath: DllFileName, executingAssemblyFullName: LogName, true);
+			this.LoadContext ??= new AssemblyLoadContext(cachePath: CachePath, pluginPath: PluginPath, dllName: DllFileName, logName: LogName, true);
 			if (LoadContext is null)
 			{
 				Log.Error(LogName, Tools.ModelExchanger.Plugins.Common.Properties.Resources.LoadContextNull);
@@ -752,7 +751,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 			{
 				Log.Debug(LogName, string.Format(CultureInfo.InvariantCulture, Tools.ModelExchanger.Plugins.Common.Properties.Resources.LookingForScriptsIn, GetAssemblyPath(LoadedAssembly)));
 				// look for IModelExchangerPlugin interface
-				var plugin = await LoadHelper.InstantiateClassFromAssembly<T>(assembly: LoadedAssembly, activationParameters: null, logName: LogName);
+				var plugin = await LoadHelper.InstantiateClassFromAssembly<T>(assembly: LoadedAssembly, parameters: null, loggerName: LogName);
 
 				if (plugin is null)
 				{

@@ -114,9 +114,9 @@ namespace Tools.ModelExchanger.Plugins.Common.UI
                 }
                 else
                 {
-                    MEXHelper.ShowWarning(Name, "Failed to update the User Interface from the detected JSON file " +
-                                                "changes" + Environment.NewLine + "Please see the " + Name +
-                                                " Log File for further details");
+                    MEXHelper.ShowWarning("Failed to update the User Interface from the detected JSON file " +
+                                          "changes" + Environment.NewLine + "Please see the " + Name +
+                                          " Log File for further details", Name, false);
                 }
             }
             finally
