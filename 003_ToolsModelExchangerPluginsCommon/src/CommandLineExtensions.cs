@@ -23,9 +23,9 @@ public static class CommandLineExtensions
                 // dynamic lets the comparison operators bind at run time, since the struct
                 // constraint gives T no operators.
                 if (val < min || val > max)
-                    // Check if parent select is an option
-                    // and add error message specific to an option error
-                    if (symbol.Parent is OptionResult { Token: { } } option)
+                    // The symbol is the option itself when the check is added to an option, or
+                    // the option's argument; the error message names the option
+                    if ((symbol as OptionResult ?? symbol.Parent as OptionResult) is { Token: { } } option)
                     {
                         string optionName = option.Token.Value;
                         var errormessage = "Option " + optionName + " out of valid range: " +

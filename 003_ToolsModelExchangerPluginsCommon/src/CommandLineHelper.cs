@@ -16,9 +16,9 @@ namespace Tools.ModelExchanger.Plugins.Common
     public class CommandLineHelper
     {
         /// <summary>
-        /// Returns the numeric index of the newest sibling folder whose full path starts with the
-        /// given path, or 0 when none is found. For "C:\out\model_s" with siblings "model_s_2" and
-        /// "model_s_10", the ordinal descending sort puts "model_s_2" first, so 2 is returned.
+        /// Returns the highest numeric index among the sibling folders whose full path starts with
+        /// the given path, or 0 when none is found. For "C:\out\model_s" with siblings "model_s_2"
+        /// and "model_s_10", 10 is returned.
         /// </summary>
         private static uint FindMaxFolderIndex(DirectoryInfo path)
         {
@@ -27,23 +27,15 @@ namespace Tools.ModelExchanger.Plugins.Common
             if (path.Parent == null)
                 return 0;
 
-            // The ordering is string order, not numeric, and a folder equal to the path itself
-            // also matches the prefix test.
-            var bestMatch = Directory
-                .GetDirectories(path.Parent.FullName)
-                .OrderByDescending(x => x)
-                .FirstOrDefault(x => x.StartsWith(path.FullName));
-
-            if (bestMatch == null)
-                return 0;
-
             // Takes the text after the last underscore and drops leading 's' characters, so the
             // bare "model_s" folder yields "s", which parses as nothing and gives 0. Any
             // non-numeric tail also gives 0.
-            if (!uint.TryParse(bestMatch.Split("_").Last().TrimStart('s'), out var result))
-                return 0;
-
-            return result;
+            return Directory
+                .GetDirectories(path.Parent.FullName)
+                .Where(x => x.StartsWith(path.FullName))
+                .Select(x => uint.TryParse(x.Split("_").Last().TrimStart('s'), out var result) ? result : 0)
+                .DefaultIfEmpty(0u)
+                .Max();
         }
 
         /// <summary>
@@ -453,8 +445,7 @@ namespace Tools.ModelExchanger.Plugins.Common
                     outputSuffix = value;
             }
             // The extension defaults to the output type. If the type became "fbxa",
-            // FindNextAvailableSuffix maps it back to "fbx" for its existence check, but the final
-            // path built below uses "fbxa".
+            // FindNextAvailableSuffix and ConstructOutputPath map it back to "fbx".
             if (outputFileExtension == null)
             {
                 outputFileExtension = outputType;
@@ -553,8 +544,8 @@ namespace Tools.ModelExchanger.Plugins.Common
             }
 
             // The file-name option carries the complete output path, not just the root name that
-            // the option's description mentions.
-            var newPath = Path.Combine(outputDirectory ?? string.Empty, extension) + outputSuffix + "." + outputFileExtension;
+            // the option's description mentions; textual FBX ("fbxa") is written as ".fbx".
+            var newPath = ConstructOutputPath(outputDirectory ?? string.Empty, extension, outputSuffix, outputFileExtension);
             commandLineArguments.Add("--" + CommandLineHelper.OutputFileNameOption.LongForm());
             commandLineArguments.Add(newPath);
 
