@@ -20,6 +20,12 @@ namespace Tools.ModelExchanger.Plugins.Common
 
     private Process _process;
 
+    /// <summary>
+    /// Completes the task of the current Run; Cancel and the Exited handler lock it, so only one
+    /// of them reports the end of a run.
+    /// </summary>
+    private TaskCompletionSource<Result> _completion;
+
     public event EventHandler<ExternalProcessEventArgs> OnOutputAdded;
 
     public event EventHandler<ExternalProcessExitEventArgs> OnProcessExit;
@@ -59,24 +65,35 @@ namespace Tools.ModelExchanger.Plugins.Common
     }
 
     /// <summary>
-    /// Kills the running process and raises OnProcessExit with the given result, or with the
-    /// collected text and exit code -1 when none is given; does nothing when no process is running.
+    /// Kills the running process, completes the task Run returned and raises OnProcessExit with
+    /// the given result, or with the collected text and exit code -1 when none is given; does
+    /// nothing when no process is running or its exit has already been reported.
     /// </summary>
     public async Task Cancel(Result? result = null)
     {
       await Task.Run(() =>
       {
-        if (_process != null)
+        var process = _process;
+        var completion = _completion;
+        if (process != null)
         {
-          _process.Kill();
-          _process.Dispose();
-          _process = null;
-          result ??= new Result
+          lock (completion)
           {
-            Output = Output,
-            Errors = Errors,
-            ExitCode = -1
-          };
+            if (completion.Task.IsCompleted)
+            {
+              return;
+            }
+            process.Kill();
+            result ??= new Result
+            {
+              Output = Output,
+              Errors = Errors,
+              ExitCode = -1
+            };
+            completion.SetResult(result.Value);
+          }
+          process.Dispose();
+          _process = null;
           OnProcessExit?.Invoke(this, new ExternalProcessExitEventArgs(result.Value));
         }
       });
@@ -85,8 +102,9 @@ namespace Tools.ModelExchanger.Plugins.Common
     public Task<Result> Run(string executable, List<string> arguments)
     {
       // The task completes once, either when a previous process is still running (with exit code
-      // -1) or when the new process exits; a later SetResult on the same source throws.
-      var tcs = new TaskCompletionSource<Result>();
+      // -1), when the new process exits or when it is cancelled; continuations run apart from the
+      // completing thread, which may hold the lock.
+      var tcs = new TaskCompletionSource<Result>(TaskCreationOptions.RunContinuationsAsynchronously);
 
       // A still-running process is only reported as terminated here, not killed; it keeps running
       // and is replaced below.
@@ -124,22 +142,41 @@ namespace Tools.ModelExchanger.Plugins.Common
       };
 
       // Exited only fires because EnableRaisingEvents is set; the result is built before disposal,
-      // so ExitCode and the collected text are still readable.
+      // so ExitCode and the collected text are still readable. An exit already reported (a
+      // cancelled run, or a task completed for a previous process) is not reported again.
+      var process = _process;
+      _completion = tcs;
       _process.Exited += (sender, e) =>
       {
-        var result = new Result
+        Result? result = null;
+        lock (tcs)
         {
-          Output = Output,
-          Errors = Errors,
-          ExitCode = _process.ExitCode
-        };
-        tcs.SetResult(result);
+          if (!tcs.Task.IsCompleted)
+          {
+            // Exited can come before the redirected streams have been read to their end; this
+            // wait returns once the last line has been received.
+            process.WaitForExit();
+            result = new Result
+            {
+              Output = Output,
+              Errors = Errors,
+              ExitCode = process.ExitCode
+            };
+            tcs.SetResult(result.Value);
+          }
+        }
 
-        OnProcessExit?.Invoke(this, new ExternalProcessExitEventArgs(result));
+        if (result != null)
+        {
+          OnProcessExit?.Invoke(this, new ExternalProcessExitEventArgs(result.Value));
+        }
 
         // Clearing the field lets the next Run or Cancel treat this instance as idle.
-        _process.Dispose();
-        _process = null;
+        process.Dispose();
+        if (_process == process)
+        {
+          _process = null;
+        }
       };
 
       _process.OutputDataReceived += (sender, e) =>

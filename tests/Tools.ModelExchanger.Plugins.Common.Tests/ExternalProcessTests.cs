@@ -1,0 +1,47 @@
+using Xunit;
+
+namespace Tools.ModelExchanger.Plugins.Common.Tests;
+
+public class ExternalProcessTests
+{
+    [Fact]
+    public async Task Run_LongOutput_IsCapturedToTheLastLine()
+    {
+        var result = await new ExternalProcess().Run("seq", new List<string> { "1", "50000" }).WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.Equal(0, result.ExitCode);
+        Assert.EndsWith("\n49999\n50000\n", result.Output.TrimEnd('\n') + "\n");
+        Assert.Equal(50000, result.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+    }
+
+    [Fact]
+    public async Task Run_FailingCommand_ReportsErrorsAndExitCode()
+    {
+        var process = new ExternalProcess();
+        var errors = new List<string>();
+        process.OnErrorAdded += (_, e) => errors.Add(e.Text);
+
+        var result = await process.Run("sh", new List<string> { "-c", "\"echo done; echo oops >&2; exit 3\"" }).WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.Equal(3, result.ExitCode);
+        Assert.Equal("oops\n", result.Errors);
+        Assert.StartsWith("done\n", result.Output);
+        Assert.Equal(new[] { "oops" }, errors);
+    }
+
+    [Fact]
+    public async Task Cancel_KillsTheProcessAndCompletesTheRun()
+    {
+        var process = new ExternalProcess();
+        var exits = 0;
+        process.OnProcessExit += (_, _) => Interlocked.Increment(ref exits);
+        var run = process.Run("sleep", new List<string> { "30" });
+
+        await process.Cancel();
+        var result = await run.WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal(-1, result.ExitCode);
+        await Task.Delay(200);
+        Assert.Equal(1, exits);
+    }
+}
