@@ -229,9 +229,9 @@ public static class CSharpScriptCompilerHelper
                 Log.Debug(loggerName, string.Format(CultureInfo.InvariantCulture, Resources.Emitting, sourceFileName));
 
                 // Only the file name of the PDB path is stored in the assembly's debug directory,
-                // so the stored name does not depend on where the files are saved. An empty
-                // pdbFileName gives an empty name here.
-                var emitOptions = new EmitOptions(false, DebugInformationFormat.PortablePdb, Path.GetFileName(pdbFileName), defaultSourceFileEncoding: Encoding.UTF8);
+                // so the stored name does not depend on where the files are saved. Roslyn refuses
+                // an empty name, so without a pdbFileName it picks its own.
+                var emitOptions = new EmitOptions(false, DebugInformationFormat.PortablePdb, pdbFileName.IsNullOrEmpty() ? null : Path.GetFileName(pdbFileName), defaultSourceFileEncoding: Encoding.UTF8);
                 // Emit writes both streams even when compilation fails. Success has to be checked
                 // separately instead of relying on an exception.
                 EmitResult emitResult = compilation.Emit(peStream: assemblyStream, pdbStream: pdbStream, options: emitOptions, embeddedTexts: embeddedTexts);
@@ -439,7 +439,7 @@ public static class CSharpScriptCompilerHelper
 
                 Log.Debug(loggerName, string.Format(CultureInfo.InvariantCulture, Resources.Emitting, assemblyFileName));
 
-                var emitOptions = new EmitOptions(false, DebugInformationFormat.PortablePdb, Path.GetFileName(pdbFileName), defaultSourceFileEncoding: Encoding.UTF8);
+                var emitOptions = new EmitOptions(false, DebugInformationFormat.PortablePdb, pdbFileName.IsNullOrEmpty() ? null : Path.GetFileName(pdbFileName), defaultSourceFileEncoding: Encoding.UTF8);
                 EmitResult emitResult = compilation.Emit(peStream: assemblyStream, pdbStream: pdbStream, embeddedTexts: embeddedTexts, options: emitOptions);
 
                 Log.Debug(loggerName, string.Format(CultureInfo.InvariantCulture, Resources.Emitted, assemblyFileName));
@@ -507,9 +507,9 @@ public static class CSharpScriptCompilerHelper
                         }
                         else
                         {
-                            // Here a failed assembly save only warns. The method can still return
-                            // true even though no library was written.
-                            Log.Warn(loggerName, string.Format(CultureInfo.InvariantCulture, Resources.FailedToSaveArtifact, assemblyFileName));
+                            // As in Compile, failing to save the library makes the call fail.
+                            Log.Error(loggerName, string.Format(CultureInfo.InvariantCulture, Resources.FailedToSaveArtifact, assemblyFileName));
+                            return false;
                         }
                     }
 

@@ -54,7 +54,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
         /// </summary>
         public int UnloadTimeout { get; set; } = 66;
 
-        public GroupInfo(string name, string directory, string pluginName = "Default Compiler", string description = "")
+        public GroupInfo(string name, string directory, string pluginName = "DefaultCompiler", string description = "")
         {
             Name = name;
             Description = description;

@@ -47,17 +47,17 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
                             continue;
                         }
 
-                        // The first assignable type in GetTypes order wins, and that order is not
-                        // guaranteed, so a script with several matching types may yield any of
-                        // them.
-                        if (typeof(T).IsAssignableFrom(type))
+                        // The first assignable concrete type in GetTypes order wins, and that order
+                        // is not guaranteed, so a script with several matching types may yield any
+                        // of them. Abstract types can not be created and are passed over.
+                        if (typeof(T).IsAssignableFrom(type) && !type.IsAbstract)
                         {
                             Log.Debug(loggerName, string.Format(CultureInfo.InvariantCulture, Resources.CreatingInstanceOf, typeof(T).GetTypeInfo().FullName));
 
                             // Activator.CreateInstance(type) needs a public parameterless
                             // constructor; with parameters it picks the constructor matching their
-                            // runtime types. Abstract types or interfaces that pass the check
-                            // above fail here, and the catch turns that into a null result.
+                            // runtime types. A failure here is turned into a null result by the
+                            // catch.
                             return parameters == null ? Activator.CreateInstance(type) as T : Activator.CreateInstance(type, parameters) as T;
                         }
 
