@@ -36,9 +36,8 @@ public class EventBus
     public void UnRegisterControlAction(string actionName, string pluginName="")
     {
         Log.Debug(Properties.Resources.LoggerName, $"Unregistering control action {actionName} for plugin {pluginName}.");
-        // Matches on action name alone and takes the first hit, so the plugin name passed in does
-        // not narrow the choice; First throws when no entry has that name.
-        var key = _controlActions?.Keys.Where(entry => entry.Item1 == actionName).First();
+        // Matches on action and plugin name; First throws when no entry has that pair.
+        var key = _controlActions?.Keys.Where(entry => entry.Item1 == actionName && entry.Item2 == pluginName).First();
         _controlActions?.Remove(key); 
     }
 
