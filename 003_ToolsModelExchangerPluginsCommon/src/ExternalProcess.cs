@@ -137,8 +137,7 @@ namespace Tools.ModelExchanger.Plugins.Common
           UseShellExecute = false,
           RedirectStandardOutput = true,
           RedirectStandardError = true
-        },
-        EnableRaisingEvents = true
+        }
       };
 
       // Exited only fires because EnableRaisingEvents is set; the result is built before disposal,
@@ -219,10 +218,12 @@ namespace Tools.ModelExchanger.Plugins.Common
       };
 
       // Asynchronous reading must begin after Start; until then the redirected streams are not
-      // read.
+      // read. Exit is watched for only once reading has begun, so a process that ends at once is
+      // still read to its end (a process already gone raises Exited as soon as it is watched).
       _process.Start();
       _process.BeginOutputReadLine();
       _process.BeginErrorReadLine();
+      _process.EnableRaisingEvents = true;
 
       return tcs.Task;
     }
