@@ -277,8 +277,8 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 			this.Description = string.Empty;
 			this.Category = string.Empty;
 			this.PluginName = pluginName;
-			// Logs go into a subfolder named after the script. The cache and plugin paths are not
-			// machine specific, and the plugin path uses the hyphenated plugin name.
+			// Logs go into a subfolder named after the script. The log, cache and plugin paths are
+			// absolute, and the plugin path uses the hyphenated plugin name.
 			this.LogPath = System.IO.Path.Combine(GetLogPath(pluginName: pluginName, relative: false), name);
 			this.LogName = pluginName + "\\" + name;
 			this.CachePath = GetCachePath(pluginName, relative: false);
