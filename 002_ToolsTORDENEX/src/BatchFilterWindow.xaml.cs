@@ -604,7 +604,7 @@ namespace Tools.TORDENEX {
             string? name = variablePointer.GetName();
             string? value = string.Empty;
             switch (variablePointer.GetEntryType()) {
-                case Assimp.ConfigParser.Type.String:
+                case Assimp.ConfigParser.Type.Text:
                     value = Assimp.ConfigParser.IntPtrToString(variablePointer.GetTextValue());
                     if (name != null && value != null) {
                         changedVariables.Add(new ChangedVariable() {

@@ -520,7 +520,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         varType type = variablePointer.GetEntryType();
         switch (type)
         {
-            case varType.TypeString:
+            case varType.Text:
                 valueString = ConfigParser.IntPtrToString(variablePointer.GetTextValue());
                 if (nameString != null && valueString != null)
                     classData.Add(new ClassEditorRow
@@ -533,7 +533,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         OriginalValue = valueString
                     });
                 break;
-            case varType.TypeFloat:
+            case varType.Float:
                 // Invariant culture keeps '.' as the decimal separator on every locale.
                 valueString = variablePointer.GetFloatValue().ToString(CultureInfo.InvariantCulture);
                 if (nameString != null && valueString != null)
@@ -547,7 +547,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         OriginalValue = valueString
                     });
                 break;
-            case varType.TypeDouble:
+            case varType.Double:
                 valueString = variablePointer.GetDoubleValue().ToString(CultureInfo.InvariantCulture);
                 if (nameString != null && valueString != null)
                     classData.Add(new ClassEditorRow
@@ -560,7 +560,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         OriginalValue = valueString
                     });
                 break;
-            case varType.TypeInt:
+            case varType.Int:
                 valueString = variablePointer.GetIntValue().ToString(CultureInfo.InvariantCulture);
                 if (nameString != null && valueString != null)
                     classData.Add(new ClassEditorRow
@@ -573,7 +573,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         OriginalValue = valueString
                     });
                 break;
-            case varType.TypeInt64:
+            case varType.Int64:
                 valueString = variablePointer.GetInt64Value().ToString(CultureInfo.InvariantCulture);
                 if (nameString != null && valueString != null)
                     classData.Add(new ClassEditorRow
@@ -586,7 +586,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         OriginalValue = valueString
                     });
                 break;
-            case varType.TypeArray:
+            case varType.Array:
                 var arrayTypes = new List<varType>();
                 var arrayItems = ConfigParser.ParseArrayWithItemTypes((nint)variablePointer, arrayTypes);
                 // Arrays show as "{a,b,c}". arrayTypes is filled with the item types in the same
@@ -606,7 +606,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                     });
                 break;
             // This entry type is read as a boolean and shown as "True" or "False".
-            case varType.TypeInt64Alt:
+            case varType.Bool:
                 valueString = variablePointer.GetBooleanValue().ToString(CultureInfo.InvariantCulture);
                 if (nameString != null && valueString != null)
                     classData.Add(new ClassEditorRow
@@ -2210,6 +2210,17 @@ private void Bookmarks_OnMouseUp(object sender, MouseButtonEventArgs e)
     }
 }
 
+private void GridSplitter_MouseEnter(object sender, MouseEventArgs e)
+{
+    // The resize cursor is kept while a splitter is dragged, even past its edge.
+    Mouse.OverrideCursor = Cursors.SizeWE;
+}
+
+private void GridSplitter_MouseLeave(object sender, MouseEventArgs e)
+{
+    Mouse.OverrideCursor = null;
+}
+
 private void DataGridFilter_OnKeyUp(object sender, KeyEventArgs e)
 {
     // Enter
@@ -2339,7 +2350,7 @@ public async void AddNewClass(ConfigTreeViewItem selected, string[] fields, List
     {
         var parentPath = selected.Path.Replace(" ", "").Replace("\"", "");
         basePath = basePath.Replace(" ", "").Replace("\"", "");
-        var basePointer = IntPtr.Zero;
+        var basePointer = Entry.Zero;
         PendingChange pendingChange;
         if (basePath.IsNotNullOrEmpty())
         {
@@ -2680,7 +2691,7 @@ private ObservableCollectionEx<SubClass> GatherSubClasses(Entry basePointer,
         for (var i = 0; i < numberLeaves; i++)
         {
             var subRoot = basePointer.GetEntry((ulong)i);
-            if (subRoot.GetEntryType() == varType.TypeClass)
+            if (subRoot.GetEntryType() == varType.Class)
             {
                 var childName = subRoot.GetName();
                 // Classes already present as children are left out of the suggestions.
@@ -2723,7 +2734,7 @@ private ObservableCollectionEx<ConfigTreeViewItem> CreateTree(Entry configPointe
     for (var i = 0; i < numberLeaves; i++)
     {
         var subRoot = configPointer.GetEntry((ulong)i);
-        if (subRoot.GetEntryType() == varType.TypeClass)
+        if (subRoot.GetEntryType() == varType.Class)
         {
             var childName = subRoot.GetName() ?? "";
             var childConfigTreeViewItem = new ConfigTreeViewItem
