@@ -65,26 +65,8 @@ namespace Tools.TORDENEX.Helpers {
                 return;
             }
 
-            switch (ReadValue(row.Value, row.Type switch { "string" => varType.Text, "bool" or "boolean" => varType.Bool, _ => null })) {
-                case int whole:
-                    cls.AddIntValue(row.Name, whole);
-                    break;
-                case long large:
-                    cls.AddInt64Value(row.Name, large);
-                    break;
-                case float single:
-                    cls.AddFloatValue(row.Name, single);
-                    break;
-                case double real:
-                    cls.AddDoubleValue(row.Name, real);
-                    break;
-                case bool flag:
-                    cls.AddBooleanValue(row.Name, flag);
-                    break;
-                default:
-                    cls.AddTextValue(row.Name, row.Value);
-                    break;
-            }
+            AddValue(cls, row.Name,
+                ReadValue(row.Value, row.Type switch { "string" => varType.Text, "bool" or "boolean" => varType.Bool, _ => null }), false);
         }
 
         /// <summary>
@@ -116,26 +98,41 @@ namespace Tools.TORDENEX.Helpers {
                     continue;
                 }
 
-                switch (ReadValue(items[i], type as varType?)) {
-                    case int whole:
-                        _ = nested ? array.AddIntSubArrayElement(whole) : array.AddIntArrayElement(whole);
-                        break;
-                    case long large:
-                        _ = nested ? array.AddInt64SubArrayElement(large) : array.AddInt64ArrayElement(large);
-                        break;
-                    case float single:
-                        _ = nested ? array.AddFloatSubArrayElement(single) : array.AddFloatArrayElement(single);
-                        break;
-                    case double real:
-                        _ = nested ? array.AddDoubleSubArrayElement(real) : array.AddDoubleArrayElement(real);
-                        break;
-                    case bool flag:
-                        _ = nested ? array.AddBooleanSubArrayElement(flag) : array.AddBooleanArrayElement(flag);
-                        break;
-                    default:
-                        _ = nested ? array.AddTextSubArrayElement(items[i]) : array.AddTextArrayElement(items[i]);
-                        break;
-                }
+                AddValue(array, null, ReadValue(items[i], type as varType?), nested);
+            }
+        }
+
+        /// <summary>
+        /// Adds the value to cls as its member of that name or, with no name, as an item of the
+        /// array cls (of a nested array when nested).
+        /// </summary>
+        private static void AddValue(Entry cls, string? name, object value, bool nested)
+        {
+            switch (value) {
+                case int whole:
+                    _ = name != null ? cls.AddIntValue(name, whole)
+                        : nested ? cls.AddIntSubArrayElement(whole) : cls.AddIntArrayElement(whole);
+                    break;
+                case long large:
+                    _ = name != null ? cls.AddInt64Value(name, large)
+                        : nested ? cls.AddInt64SubArrayElement(large) : cls.AddInt64ArrayElement(large);
+                    break;
+                case float single:
+                    _ = name != null ? cls.AddFloatValue(name, single)
+                        : nested ? cls.AddFloatSubArrayElement(single) : cls.AddFloatArrayElement(single);
+                    break;
+                case double real:
+                    _ = name != null ? cls.AddDoubleValue(name, real)
+                        : nested ? cls.AddDoubleSubArrayElement(real) : cls.AddDoubleArrayElement(real);
+                    break;
+                case bool flag:
+                    _ = name != null ? cls.AddBooleanValue(name, flag)
+                        : nested ? cls.AddBooleanSubArrayElement(flag) : cls.AddBooleanArrayElement(flag);
+                    break;
+                case string text:
+                    _ = name != null ? cls.AddTextValue(name, text)
+                        : nested ? cls.AddTextSubArrayElement(text) : cls.AddTextArrayElement(text);
+                    break;
             }
         }
 
