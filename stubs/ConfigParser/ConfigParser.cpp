@@ -39,6 +39,7 @@ namespace
         double real = 0;
         int64_t whole = 0;
         std::string filePath;        // kept on the root
+        std::string addon;           // the CfgPatches class that was declared last before it was read
     };
 
     typedef void (*LogFunction)(const char*);
@@ -155,6 +156,7 @@ namespace
     void Assign(Node* target, const Node* source)
     {
         target->type = source->type;
+        target->addon = source->addon;
         target->base = source->base;
         target->preDeclaration = source->preDeclaration;
         target->noParenthesisIfEmpty = source->noParenthesisIfEmpty;
@@ -191,6 +193,7 @@ namespace
             {
                 if (!child->base.empty()) { existing->base = child->base; }
                 if (!child->preDeclaration) { existing->preDeclaration = false; }
+                if (!child->addon.empty()) { existing->addon = child->addon; }
                 Merge(existing, child);
             }
             else if (existing) { Assign(existing, child); }
@@ -226,6 +229,16 @@ namespace
         size_t at = 0;
         int line = 1;
         bool failed = false;
+        std::string addon;
+
+        // A member read from the text is owned by the addon declared last before it in CfgPatches.
+        Node* Add(Node* owner, const std::string& name, Type type)
+        {
+            if (owner->parent && !owner->parent->parent && strcasecmp(owner->name.c_str(), "CfgPatches") == 0 && type == Class) { addon = name; }
+            Node* node = AddChild(owner, name.c_str(), type);
+            if (node) { node->addon = addon; }
+            return node;
+        }
 
         bool End() const { return at >= source.size(); }
         char Peek() const { return End() ? '\0' : source[at]; }
@@ -369,7 +382,7 @@ namespace
                         if (base.empty()) { return Fail("base class name expected"); }
                         Skip();
                     }
-                    Node* node = AddChild(owner, name.c_str(), Class);
+                    Node* node = Add(owner, name, Class);
                     node->base = base;
                     if (Peek() == ';')
                     {
@@ -388,9 +401,9 @@ namespace
                 if (!Expect('=')) { return false; }
                 if (array)
                 {
-                    if (!Expect('{') || !Items(AddChild(owner, word.c_str(), Array))) { return false; }
+                    if (!Expect('{') || !Items(Add(owner, word, Array))) { return false; }
                 }
-                else if (!Scalar(AddChild(owner, word.c_str(), Text), ";")) { return false; }
+                else if (!Scalar(Add(owner, word, Text), ";")) { return false; }
                 if (!Expect(';')) { return false; }
             }
         }
@@ -578,7 +591,7 @@ EXPORT Node* FindParent(Node* entry) { return entry ? entry->parent : nullptr; }
 
 EXPORT const char* GetName(Node* entry) { return entry ? entry->name.c_str() : nullptr; }
 
-EXPORT const char* GetOwnerName(Node* entry) { return entry && entry->parent ? entry->parent->name.c_str() : nullptr; }
+EXPORT const char* GetOwnerName(Node* entry) { return entry ? entry->addon.c_str() : nullptr; }
 
 EXPORT const char* GetOwnerDebugName(Node* entry) { return entry ? RootOf(entry)->filePath.c_str() : nullptr; }
 

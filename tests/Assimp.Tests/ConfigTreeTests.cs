@@ -150,7 +150,7 @@ public class ConfigTreeTests
         Assert.Equal(20, tank.FindEntryNoInheritance("SPEED").GetIntValue());
         Assert.Equal(root.FindEntry("CfgVehicles"), tank.FindParent());
         Assert.Equal(Entry.Zero, root.FindParent());
-        Assert.Equal("CfgVehicles", tank.GetOwnerName());
+        Assert.Equal("Test", tank.GetOwnerName());
         Assert.Equal("Base", tank.GetBaseClass());
         Assert.True(tank.HasBaseClass());
         Assert.False(tank.FindBase().HasBaseClass());
