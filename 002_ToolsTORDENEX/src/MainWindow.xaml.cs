@@ -312,6 +312,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             if (_defaultAddonLocation != value)
             {
                 _defaultAddonLocation = value;
+                // SaveSettings writes appSettings, so every way of setting the folder is kept.
+                appSettings.DefaultAddonLocation = value;
                 OnPropertyChanged("DefaultAddonLocation");
                 OnPropertyChanged("IsDefaultAddonLocationModified");
             }
@@ -369,6 +371,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             if (_vbsInstallationDirectory != value)
             {
                 _vbsInstallationDirectory = value;
+                appSettings.VBSInstallationDirectory = value;
                 OnPropertyChanged("VBSInstallationDirectory");
                 OnPropertyChanged("IsVBSInstallationDirectoryModified");
             }
@@ -423,6 +426,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     public void LoggingFunction(string message)
     {
+        Log.Info("Config Patch Builder", message);
     }
 
     private void TORDENEXDialog_Loaded(object sender, RoutedEventArgs e)
@@ -2405,7 +2409,7 @@ public async void AddNewClass(ConfigTreeViewItem selected, string[] fields, List
 
         if (applyFilter)
         {
-            var filterText = SearchText;
+            var filterText = ConfigTreeViewControl.FilterText ?? "";
             ApplyFilter(node => node.Name.Contains(filterText, StringComparison.InvariantCultureIgnoreCase), false);
         }
     }
@@ -2898,7 +2902,7 @@ private async void ImportBatchChanges()
                     AddNewClass(foundItem, fields, invalidClassEntries);
         }
 
-        var filterText = SearchText;
+        var filterText = ConfigTreeViewControl.FilterText ?? "";
         ApplyFilter(node => node.Name.Contains(filterText, StringComparison.InvariantCultureIgnoreCase), false);
 
         if (!invalidClassEntries.IsEmpty()) ShowInvalidEntries(invalidClassEntries);
