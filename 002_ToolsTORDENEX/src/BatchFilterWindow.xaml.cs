@@ -509,11 +509,11 @@ namespace Tools.TORDENEX {
                     return !value.Contains(operationText, StringComparison.InvariantCultureIgnoreCase);
                 //Greater than
                 case 4:
-                    // Both sides must parse with double.TryParse. If either is not a number,
-                    // greater-than and less-than both return false, so text values never pass a
-                    // numeric filter.
-                    if (double.TryParse(value, out valueReal) &&
-                        double.TryParse(operationText, out operationReal)) {
+                    // Both sides must parse with double.TryParse, invariant as values are
+                    // written. If either is not a number, greater-than and less-than both return
+                    // false, so text values never pass a numeric filter.
+                    if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out valueReal) &&
+                        double.TryParse(operationText, NumberStyles.Float, CultureInfo.InvariantCulture, out operationReal)) {
                         if (valueReal > operationReal) {
                             return true;
                         }
@@ -524,8 +524,8 @@ namespace Tools.TORDENEX {
                     return false;
                 //Less than
                 case 5:
-                    if (double.TryParse(value, out valueReal) &&
-                        double.TryParse(operationText, out operationReal)) {
+                    if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out valueReal) &&
+                        double.TryParse(operationText, NumberStyles.Float, CultureInfo.InvariantCulture, out operationReal)) {
                         if (valueReal < operationReal) {
                             return true;
                         }
@@ -542,9 +542,9 @@ namespace Tools.TORDENEX {
 
         private void UpdateVariablesInChange(PendingChange source, PendingChange target) {
             foreach (ChangedVariable sourceChangedVariable in source.ChangedVariables) {
-                // Throws if the target already holds the same name twice, which can happen with
-                // names inherited through FindBase.
-                ChangedVariable? targetMatch = target.ChangedVariables.SingleOrDefault(
+                // A name can be held twice, own and inherited through FindBase. The first is the
+                // nearest value, the one MergeChanges keeps, so it takes the pending value.
+                ChangedVariable? targetMatch = target.ChangedVariables.FirstOrDefault(
                     x => x.Name == sourceChangedVariable.Name);
                 if (targetMatch != null) {
                     targetMatch.Value = sourceChangedVariable.Value;

@@ -702,8 +702,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                     // The level becomes relative to the edited ancestor. For example, a row at
                     // level 3 under an ancestor at level 1 becomes "2".
                     variableToEdit.Level = (int.Parse(variableToEdit.Level) - inheritanceLevel).ToString();
+                    // Levels are sorted by their value, so level 10 follows level 2.
                     classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
-                        .OrderBy(x => x.Level).ThenBy(x => x.Edited));
+                        .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
 
                     ClassEditor.ItemsSource = classItem.ClassVariables;
                 }
@@ -713,7 +714,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 classItem.ClassVariables.Add(new ClassEditorRow
                     { Name = ecv.variableName, Value = ecv.variableValue, Edited = true, Level = inheritanceLevel.ToString() });
                 classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
-                    .OrderBy(x => x.Level).ThenBy(x => x.Edited));
+                    .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
 
                 ClassEditor.ItemsSource = classItem.ClassVariables;
             }
@@ -1290,23 +1291,26 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         switch (type)
         {
             // A value with '.' must parse as double; any other value must parse as long. For
-            // example, "1.5" passes and "1e3" is rejected.
+            // example, "1.5" passes and "1e3" is rejected. Both read invariant, as the patch
+            // writes them, on every locale.
             case "number":
             {
                 if (value.Contains("."))
                 {
-                    if (double.TryParse(value, out var result))
+                    if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
                         return true;
                 }
                 else
                 {
-                    if (long.TryParse(value, out var result))
+                    if (long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result))
                         return true;
                 }
 
                 break;
             }
+            // Rows read from the cache are "boolean"; rows added in the VariableWindow are "bool".
             case "bool":
+            case "boolean":
                 if (bool.TryParse(value, out _))
                     return true;
                 break;
@@ -1437,6 +1441,11 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         ref masterCTVI);
                     var masterClassEditorRow =
                         masterCTVI.ClassVariables.Single(x => x.Name == variableValue.Name);
+                    // After a refilter the grid shows copies of the master rows, and the patch and
+                    // the next refilter read the master row.
+                    masterClassEditorRow.Value = dataEdited.Value;
+                    masterClassEditorRow.Edited = true;
+                    masterClassEditorRow.Level = dataEdited.Level;
 
                     UpdateRowFromDocs(dataEdited);
                 }
@@ -1938,7 +1947,9 @@ private void RevertChangedVariable(ref ObservableCollection<ClassEditorRow> item
     cer.Value = cv.OriginalValue;
     cer.Edited = false;
     cer.Level = cer.OriginalLevel;
-    items = new ObservableCollection<ClassEditorRow>(items.OrderBy(x => x.Level).ThenBy(x => x.Edited));
+    // Levels are numbers held as text and are sorted by their value, so level 10 follows level 2.
+    items = new ObservableCollection<ClassEditorRow>(items
+        .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
     var masterClassPath = cv.ParentPendingChange.Path;
     var extendedCV = ExtendedChangedVariables.SingleOrDefault(x =>
         x.variableName == cv.Name && x.classPath == masterClassPath);
@@ -1955,7 +1966,7 @@ private void RevertChangedVariable(ref ObservableCollection<ClassEditorRow> item
                 classCER.Edited = false;
                 classCER.Level = classCER.OriginalLevel;
                 classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
-                    .OrderBy(x => x.Level).ThenBy(x => x.Edited));
+                    .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
             }
         }
 
@@ -2479,7 +2490,8 @@ public void UpdateBrowsingHistory(string path)
         return;
 
     BrowsingHistory.Enqueue(path);
-    HistoryIndex++;
+    // The index follows the newest entry, also when Enqueue dropped the oldest one.
+    HistoryIndex = BrowsingHistory.Count - 1;
     OnPropertyChanged("BackwardsEnabled");
     OnPropertyChanged("ForwardsEnabled");
 }
@@ -2880,7 +2892,7 @@ private async void ImportBatchChanges()
             // We are guaranteed at least one item in allFields as that's how we filled our dictionary values
             allFields.Reverse();
 
-            var classPath = allFields[0][1].Replace("\"", "").Split(">>");
+            var classPath = allFields[0][1].Replace("\"", "").Replace(" ", "").Split(">>");
 
             var foundItem = ConfigHierarchy[0];
             var found = true;
@@ -3074,7 +3086,7 @@ public bool GetAncestorsRecursive(ObservableCollectionEx<ConfigTreeViewItem> ite
         if (string.Equals(item.Name, classes[level], StringComparison.InvariantCultureIgnoreCase))
         {
             ancestors.Add(item);
-            _ = GetAncestorsRecursive(item.Items, classes, ++level, ref ancestors);
+            _ = GetAncestorsRecursive(item.Items, classes, level + 1, ref ancestors);
         }
     }
 
