@@ -89,6 +89,7 @@ public class ClassEditorRow : INotifyPropertyChanged, ICloneable
         {
             Name = this.Name,
             Value = this.Value,
+            OriginalValue = this.OriginalValue,
             Type = this.Type,
             Edited = this.Edited,
             Visible = this.Visible,

@@ -1,9 +1,12 @@
+using Assimp.ConfigParsing;
+using Tools.TORDENEX.Helpers;
 using Xunit;
 
 namespace Tools.TORDENEX.Tests;
 
 /// <summary>
-/// Rules of the WPF-free classes that browsing history, tree filtering and export rest on.
+/// Rules of the WPF-free classes that browsing history, tree filtering, adding a class and export
+/// rest on.
 /// </summary>
 public class WpfFreeRulesTests
 {
@@ -42,6 +45,51 @@ public class WpfFreeRulesTests
         copyOfA.IsExpanded = true;
         Assert.Single(a.Items);
         Assert.True(a.IsExpanded);
+    }
+
+    [Fact]
+    public void FilteredTreeCopyKeepsTheRowsWhole()
+    {
+        var master = new ConfigTreeViewItem { Name = "CfgA", Path = "configFile >> CfgA" };
+        master.ClassVariables.Add(new ClassEditorRow
+            { Name = "x", Value = "2", OriginalValue = "1", Type = "number", Level = "0", OriginalLevel = "1", Edited = true });
+
+        // An added class based on an edited class reads the row's value from before the edit.
+        var row = ((ConfigTreeViewItem)master.Clone()).ClassVariables.Single();
+        Assert.Equal(("x", "2", "1", "number", "0", "1", true),
+            (row.Name, row.Value, row.OriginalValue, row.Type, row.Level, row.OriginalLevel, row.Edited));
+    }
+
+    [Theory]
+    [InlineData("CfgB", 1)]
+    [InlineData("Cfg", 0)]
+    [InlineData("CfgZ", 3)]
+    public void ClassTakenBackIntoTheFilteredTreeGoesToItsSortedPlace(string name, int expected)
+    {
+        var items = new ObservableCollectionEx<ConfigTreeViewItem>();
+        foreach (var sibling in new[] { "CfgA", "CfgC", "CfgD" })
+        {
+            items.Add(new ConfigTreeViewItem { Name = sibling });
+        }
+
+        Assert.Equal(expected, items.FindIndexOfConfigTreeViewItem(name));
+    }
+
+    [Theory]
+    [InlineData("configFile>>CfgA>>B", "B")]
+    [InlineData("configFile>>cfga>>b", "B")]
+    [InlineData("configFile>>Derived>>Inner", "Inner")]
+    [InlineData("configFile>>Missing>>B", null)]
+    [InlineData("configFile>>CfgA>>Missing", null)]
+    public void BasePathOfANewClassIsFollowedThroughTheCache(string basePath, string? expected)
+    {
+        using var config = new ConfigText();
+        var root = config.Parse("class Base { class Inner {}; }; class Derived: Base {}; class CfgA { class B {}; };");
+
+        // As AddNewClass looks up the base: the root's name is left out.
+        var found = Entry.Zero;
+        ConfigItemHelper.FindBasePointer(root, basePath.Split(">>"), 1, ref found);
+        Assert.Equal(expected, found == Entry.Zero ? null : found.GetName());
     }
 
     [Fact]
