@@ -645,7 +645,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     private void AddRootAsInheritanceItem(ObservableCollection<InheritanceItem> inheritanceData)
     {
-        var inheritanceItem = new InheritanceItem { Name = "0: " + SelectedFileName };
+        // Its path selects the root again, as every other item's path selects its class.
+        var inheritanceItem = new InheritanceItem { Name = "0: " + SelectedFileName, Path = SelectedFileName };
         inheritanceData.Add(inheritanceItem);
     }
 
