@@ -312,6 +312,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             if (_defaultAddonLocation != value)
             {
                 _defaultAddonLocation = value;
+                // SaveSettings writes appSettings, so every way of setting the folder is kept.
+                appSettings.DefaultAddonLocation = value;
                 OnPropertyChanged("DefaultAddonLocation");
                 OnPropertyChanged("IsDefaultAddonLocationModified");
             }
@@ -369,6 +371,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             if (_vbsInstallationDirectory != value)
             {
                 _vbsInstallationDirectory = value;
+                appSettings.VBSInstallationDirectory = value;
                 OnPropertyChanged("VBSInstallationDirectory");
                 OnPropertyChanged("IsVBSInstallationDirectoryModified");
             }
@@ -423,6 +426,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     public void LoggingFunction(string message)
     {
+        Log.Info("Config Patch Builder", message);
     }
 
     private void TORDENEXDialog_Loaded(object sender, RoutedEventArgs e)
@@ -641,7 +645,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     private void AddRootAsInheritanceItem(ObservableCollection<InheritanceItem> inheritanceData)
     {
-        var inheritanceItem = new InheritanceItem { Name = "0: " + SelectedFileName };
+        // Its path selects the root again, as every other item's path selects its class.
+        var inheritanceItem = new InheritanceItem { Name = "0: " + SelectedFileName, Path = SelectedFileName };
         inheritanceData.Add(inheritanceItem);
     }
 
@@ -698,8 +703,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                     // The level becomes relative to the edited ancestor. For example, a row at
                     // level 3 under an ancestor at level 1 becomes "2".
                     variableToEdit.Level = (int.Parse(variableToEdit.Level) - inheritanceLevel).ToString();
+                    // Levels are sorted by their value, so level 10 follows level 2.
                     classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
-                        .OrderBy(x => x.Level).ThenBy(x => x.Edited));
+                        .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
 
                     ClassEditor.ItemsSource = classItem.ClassVariables;
                 }
@@ -709,7 +715,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 classItem.ClassVariables.Add(new ClassEditorRow
                     { Name = ecv.variableName, Value = ecv.variableValue, Edited = true, Level = inheritanceLevel.ToString() });
                 classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
-                    .OrderBy(x => x.Level).ThenBy(x => x.Edited));
+                    .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
 
                 ClassEditor.ItemsSource = classItem.ClassVariables;
             }
@@ -1286,23 +1292,26 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         switch (type)
         {
             // A value with '.' must parse as double; any other value must parse as long. For
-            // example, "1.5" passes and "1e3" is rejected.
+            // example, "1.5" passes and "1e3" is rejected. Both read invariant, as the patch
+            // writes them, on every locale.
             case "number":
             {
                 if (value.Contains("."))
                 {
-                    if (double.TryParse(value, out var result))
+                    if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result))
                         return true;
                 }
                 else
                 {
-                    if (long.TryParse(value, out var result))
+                    if (long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result))
                         return true;
                 }
 
                 break;
             }
+            // Rows read from the cache are "boolean"; rows added in the VariableWindow are "bool".
             case "bool":
+            case "boolean":
                 if (bool.TryParse(value, out _))
                     return true;
                 break;
@@ -1433,6 +1442,11 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         ref masterCTVI);
                     var masterClassEditorRow =
                         masterCTVI.ClassVariables.Single(x => x.Name == variableValue.Name);
+                    // After a refilter the grid shows copies of the master rows, and the patch and
+                    // the next refilter read the master row.
+                    masterClassEditorRow.Value = dataEdited.Value;
+                    masterClassEditorRow.Edited = true;
+                    masterClassEditorRow.Level = dataEdited.Level;
 
                     UpdateRowFromDocs(dataEdited);
                 }
@@ -1934,7 +1948,9 @@ private void RevertChangedVariable(ref ObservableCollection<ClassEditorRow> item
     cer.Value = cv.OriginalValue;
     cer.Edited = false;
     cer.Level = cer.OriginalLevel;
-    items = new ObservableCollection<ClassEditorRow>(items.OrderBy(x => x.Level).ThenBy(x => x.Edited));
+    // Levels are numbers held as text and are sorted by their value, so level 10 follows level 2.
+    items = new ObservableCollection<ClassEditorRow>(items
+        .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
     var masterClassPath = cv.ParentPendingChange.Path;
     var extendedCV = ExtendedChangedVariables.SingleOrDefault(x =>
         x.variableName == cv.Name && x.classPath == masterClassPath);
@@ -1951,7 +1967,7 @@ private void RevertChangedVariable(ref ObservableCollection<ClassEditorRow> item
                 classCER.Edited = false;
                 classCER.Level = classCER.OriginalLevel;
                 classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
-                    .OrderBy(x => x.Level).ThenBy(x => x.Edited));
+                    .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
             }
         }
 
@@ -2405,7 +2421,7 @@ public async void AddNewClass(ConfigTreeViewItem selected, string[] fields, List
 
         if (applyFilter)
         {
-            var filterText = SearchText;
+            var filterText = ConfigTreeViewControl.FilterText ?? "";
             ApplyFilter(node => node.Name.Contains(filterText, StringComparison.InvariantCultureIgnoreCase), false);
         }
     }
@@ -2475,7 +2491,8 @@ public void UpdateBrowsingHistory(string path)
         return;
 
     BrowsingHistory.Enqueue(path);
-    HistoryIndex++;
+    // The index follows the newest entry, also when Enqueue dropped the oldest one.
+    HistoryIndex = BrowsingHistory.Count - 1;
     OnPropertyChanged("BackwardsEnabled");
     OnPropertyChanged("ForwardsEnabled");
 }
@@ -2876,7 +2893,7 @@ private async void ImportBatchChanges()
             // We are guaranteed at least one item in allFields as that's how we filled our dictionary values
             allFields.Reverse();
 
-            var classPath = allFields[0][1].Replace("\"", "").Split(">>");
+            var classPath = allFields[0][1].Replace("\"", "").Replace(" ", "").Split(">>");
 
             var foundItem = ConfigHierarchy[0];
             var found = true;
@@ -2898,7 +2915,7 @@ private async void ImportBatchChanges()
                     AddNewClass(foundItem, fields, invalidClassEntries);
         }
 
-        var filterText = SearchText;
+        var filterText = ConfigTreeViewControl.FilterText ?? "";
         ApplyFilter(node => node.Name.Contains(filterText, StringComparison.InvariantCultureIgnoreCase), false);
 
         if (!invalidClassEntries.IsEmpty()) ShowInvalidEntries(invalidClassEntries);
@@ -3070,7 +3087,7 @@ public bool GetAncestorsRecursive(ObservableCollectionEx<ConfigTreeViewItem> ite
         if (string.Equals(item.Name, classes[level], StringComparison.InvariantCultureIgnoreCase))
         {
             ancestors.Add(item);
-            _ = GetAncestorsRecursive(item.Items, classes, ++level, ref ancestors);
+            _ = GetAncestorsRecursive(item.Items, classes, level + 1, ref ancestors);
         }
     }
 
