@@ -643,6 +643,15 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     #region InheritanceBox
 
+    /// <summary>
+    /// Levels are numbers held as text and are sorted by their value, so level 10 follows level 2.
+    /// A row reverted to an empty OriginalLevel sorts as level 0.
+    /// </summary>
+    private static int LevelValue(ClassEditorRow row)
+    {
+        return int.TryParse(row.Level, out var level) ? level : 0;
+    }
+
     private void AddRootAsInheritanceItem(ObservableCollection<InheritanceItem> inheritanceData)
     {
         // Its path selects the root again, as every other item's path selects its class.
@@ -703,9 +712,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                     // The level becomes relative to the edited ancestor. For example, a row at
                     // level 3 under an ancestor at level 1 becomes "2".
                     variableToEdit.Level = (int.Parse(variableToEdit.Level) - inheritanceLevel).ToString();
-                    // Levels are sorted by their value, so level 10 follows level 2.
                     classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
-                        .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
+                        .OrderBy(LevelValue).ThenBy(x => x.Edited));
 
                     ClassEditor.ItemsSource = classItem.ClassVariables;
                 }
@@ -715,7 +723,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 classItem.ClassVariables.Add(new ClassEditorRow
                     { Name = ecv.variableName, Value = ecv.variableValue, Edited = true, Level = inheritanceLevel.ToString() });
                 classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
-                    .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
+                    .OrderBy(LevelValue).ThenBy(x => x.Edited));
 
                 ClassEditor.ItemsSource = classItem.ClassVariables;
             }
@@ -1948,9 +1956,8 @@ private void RevertChangedVariable(ref ObservableCollection<ClassEditorRow> item
     cer.Value = cv.OriginalValue;
     cer.Edited = false;
     cer.Level = cer.OriginalLevel;
-    // Levels are numbers held as text and are sorted by their value, so level 10 follows level 2.
     items = new ObservableCollection<ClassEditorRow>(items
-        .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
+        .OrderBy(LevelValue).ThenBy(x => x.Edited));
     var masterClassPath = cv.ParentPendingChange.Path;
     var extendedCV = ExtendedChangedVariables.SingleOrDefault(x =>
         x.variableName == cv.Name && x.classPath == masterClassPath);
@@ -1967,7 +1974,7 @@ private void RevertChangedVariable(ref ObservableCollection<ClassEditorRow> item
                 classCER.Edited = false;
                 classCER.Level = classCER.OriginalLevel;
                 classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
-                    .OrderBy(x => int.TryParse(x.Level, out var rowLevel) ? rowLevel : 0).ThenBy(x => x.Edited));
+                    .OrderBy(LevelValue).ThenBy(x => x.Edited));
             }
         }
 
