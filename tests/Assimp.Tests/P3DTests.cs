@@ -95,7 +95,8 @@ namespace Assimp.Tests
                     ("#Animation#", Floats(0.5f, 9, 8, 7, 0, 0, 0, 0, 0, 0, 0, 0, 0)),
                     ("gun_barrel", new byte[] { 255, 128, 0, 0, 1, 0 }),
                     ("gun_base", new byte[] { 0, 0, 0, 255, 0, 1 }),
-                    ("light", new byte[] { 0, 0, 255, 0, 0, 0 }));
+                    ("light", new byte[] { 0, 0, 255, 0, 0, 0 }),
+                    ("taillight", new byte[] { 0, 0, 0, 0, 0, 0 }));
                 Level(w, 1f, empty, none);
                 Level(w, 1000f, empty, none);
                 Level(w, 10000f, empty, none);
@@ -207,11 +208,12 @@ namespace Assimp.Tests
             var model = new Model();
             var level = LoadMainLevel(model);
 
-            Assert.Equal(new[] { "gun_barrel", "gun_base", "light" }, level.GetAllNamedSelectionNames());
+            Assert.Equal(new[] { "gun_barrel", "gun_base", "light", "taillight" }, level.GetAllNamedSelectionNames());
             Assert.Equal("gun_base", level.GetNamedSelectionObj(1).GetName());
             Assert.Equal(new[] { "gun_barrel", "gun_base" }, level.GetNamedSelections("gun_*").Select(x => x.GetName()));
             Assert.Equal(new[] { "light" }, level.GetNamedSelectionNames(new Regex("^l")));
             Assert.Equal(new[] { "gun_base" }, level.GetNamedSelectionNames("gun_ba?e"));
+            Assert.Equal(new[] { "light" }, level.GetNamedSelectionNames("light"));
 
             var barrel = level.GetNamedSelections(new Regex("barrel")).Single();
             Assert.Equal(1, barrel.GetNumberOfFaces());
@@ -224,7 +226,7 @@ namespace Assimp.Tests
             Assert.Equal(new Vector3D(1, 0, 0), xyz);
 
             // Past the level's last selection the handle is zero: no name, int.MinValue faces.
-            var past = level.GetNamedSelectionObj(3);
+            var past = level.GetNamedSelectionObj(4);
             Assert.Equal(string.Empty, past.GetName());
             Assert.Equal(int.MinValue, past.GetNumberOfFaces());
             Assert.Empty(model.GetGeometryLOD().GetAllNamedSelectionNames());

@@ -10,6 +10,7 @@ namespace Assimp.P3D
         /// <summary>
         /// Converts a file-style wildcard to a regular expression: '*' matches any run of
         /// characters, '?' one character, and other special characters match as literal text.
+        /// The pattern matches the whole name.
         /// </summary>
         public static Regex TranslateWildcardToRegex(string wildCard)
         {
@@ -24,7 +25,7 @@ namespace Assimp.P3D
                 else { pattern += c; }
             }
 
-            return new Regex(pattern);
+            return new Regex("^" + pattern + "$");
         }
 
         /// <summary>
