@@ -161,6 +161,18 @@ namespace Tools.ModelExchanger.Plugins.Common
               Errors = Errors,
               ExitCode = process.ExitCode
             };
+          }
+
+          // Clearing the field lets the next Run or Cancel treat this instance as idle; it is
+          // cleared before the task completes, so a Run that awaited it starts a run of its own.
+          process.Dispose();
+          if (_process == process)
+          {
+            _process = null;
+          }
+
+          if (result != null)
+          {
             tcs.SetResult(result.Value);
           }
         }
@@ -168,13 +180,6 @@ namespace Tools.ModelExchanger.Plugins.Common
         if (result != null)
         {
           OnProcessExit?.Invoke(this, new ExternalProcessExitEventArgs(result.Value));
-        }
-
-        // Clearing the field lets the next Run or Cancel treat this instance as idle.
-        process.Dispose();
-        if (_process == process)
-        {
-          _process = null;
         }
       };
 

@@ -5,13 +5,26 @@ namespace Tools.ModelExchanger.Plugins.Common.Tests;
 public class ExternalProcessTests
 {
     [Fact]
-    public async Task Run_LongOutput_IsCapturedToTheLastLine()
+    public async Task Run_LongOutputThenRunsInARow_AreEachCapturedToTheLastLine()
     {
-        var result = await new ExternalProcess().Run("seq", new List<string> { "1", "50000" }).WaitAsync(TimeSpan.FromSeconds(30));
+        var process = new ExternalProcess();
+        var result = await process.Run("seq", new List<string> { "1", "50000" }).WaitAsync(TimeSpan.FromSeconds(30));
 
         Assert.Equal(0, result.ExitCode);
         Assert.EndsWith("\n49999\n50000\n", result.Output.TrimEnd('\n') + "\n");
         Assert.Equal(50000, result.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);
+
+        // Once a run has been awaited, the same object is idle and the next run is its own, even
+        // while a subscriber still handles the previous exit. The wait blocks, so this test goes
+        // on at once when the task completes.
+        process.OnProcessExit += (_, _) => Thread.Sleep(200);
+        for (var i = 0; i < 2; i++)
+        {
+            var run = process.Run("sh", new List<string> { "-c", "\"sleep 0.1; echo run" + i + "\"" });
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(0, run.Result.ExitCode);
+            Assert.Equal("run" + i, run.Result.Output.TrimEnd('\n'));
+        }
     }
 
     [Fact]
