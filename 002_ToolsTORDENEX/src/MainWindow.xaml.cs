@@ -705,13 +705,13 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             var variableToEdit = classItem.ClassVariables.SingleOrDefault(x => x.Name == ecv.variableName);
             if (variableToEdit != null)
             {
-                if (variableToEdit.Level != inheritanceLevel.ToString())
+                // A value from the edited ancestor or from further up takes the edited value and
+                // the ancestor's level; a value set by a nearer class keeps its own.
+                if (LevelValue(variableToEdit) >= inheritanceLevel)
                 {
                     variableToEdit.Value = ecv.variableValue;
                     variableToEdit.Edited = true;
-                    // The level becomes relative to the edited ancestor. For example, a row at
-                    // level 3 under an ancestor at level 1 becomes "2".
-                    variableToEdit.Level = (int.Parse(variableToEdit.Level) - inheritanceLevel).ToString();
+                    variableToEdit.Level = inheritanceLevel.ToString();
                     classItem.ClassVariables = new ObservableCollection<ClassEditorRow>(classItem.ClassVariables
                         .OrderBy(LevelValue).ThenBy(x => x.Edited));
 
@@ -2086,7 +2086,8 @@ private void DeleteAddedClass(PendingChange pc)
         {
             ConfigItemHelper.IsIncluded(ConfigTreeViewControl.Items[0], classesForDeletion, 0, ref found,
                 ref addedClass);
-            addedClass.Parent?.Items.Remove(addedClass);
+            // A class the tree filter hides is not found; the ancestor where the lookup stopped stays.
+            if (found) addedClass.Parent?.Items.Remove(addedClass);
         }
 
         DeleteFromBrowsingHistory(pc.Path);
@@ -2444,6 +2445,8 @@ public void AddNewClassValue(ClassEditorRow newValue)
         //Add class variable into PendingChange
         var classNamePath = selected.Path;
         var rowEntry = selected.ClassVariables.SingleOrDefault(x => x.Name == newValue.Name);
+        // Reverting puts back the value the row held; a value new to the class has none.
+        var originalValue = rowEntry != null ? rowEntry.Value : newValue.Value;
         if (rowEntry == null)
         {
             // IsAdded rows did not exist on the class, so reverting removes them.
@@ -2485,7 +2488,7 @@ public void AddNewClassValue(ClassEditorRow newValue)
         }
 
         var variableValue = new ChangedVariable()
-            { Name = newValue.Name, Value = newValue.Value, OriginalValue = newValue.Value };
+            { Name = newValue.Name, Value = newValue.Value, OriginalValue = originalValue };
         InsertIntoPendingChanges(variableValue, classNamePath);
     }
 }
