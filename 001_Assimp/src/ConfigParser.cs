@@ -432,7 +432,7 @@ namespace Assimp
         }
 
         /// <summary>
-        /// This returns the entry's value boxed as its own type: string, int, long, double or bool.
+        /// This returns the entry's value boxed as its own type: string, int, long, float, double or bool.
         /// Any type not listed below returns null, so callers must check for null before unboxing.
         /// </summary>
         static public object GetValue(ConfigParsing.Entry entry)
@@ -445,6 +445,8 @@ namespace Assimp
                     return ConfigParser.GetIntValue((IntPtr)entry);
                 case ConfigParser.Type.Int64:
                     return ConfigParser.GetInt64Value((IntPtr)entry);
+                case ConfigParser.Type.Float:
+                    return ConfigParser.GetFloatValue((IntPtr)entry);
                 case ConfigParser.Type.Double:
                     return ConfigParser.GetDoubleValue((IntPtr)entry);
                 case ConfigParser.Type.Bool:
@@ -810,16 +812,16 @@ namespace Assimp
             {
                 foreach (var g in entries)
                 {
-                    // The check happens before each step, so a Zero from the previous lookup stops
-                    // the walk without calling FindEntry on Zero.
+                    e = e.FindEntry(g);
+
+                    // The check follows each step, so the step that is missing is logged, the last
+                    // one too, and the walk stops without calling FindEntry on Zero.
                     if (e == ConfigParsing.Entry.Zero)
                     {
                         ConfigParser.Logger("Could not find " + g + " in " + root + "," +
                             string.Join(',', entries));
                         break;
                     }
-
-                    e = e.FindEntry(g);
                 }
             }
             else

@@ -53,9 +53,7 @@ static void PrintClass(Entry entry, string indent)
         }
         else
         {
-            // GetValue has no case for Float, so floats are read on their own.
-            var value = child.GetEntryType() == ConfigParser.Type.Float ? child.GetFloatValue() : ConfigParser.GetValue(child);
-            Console.WriteLine($"{indent}{child.GetName()} = {Convert.ToString(value, CultureInfo.InvariantCulture)}");
+            Console.WriteLine($"{indent}{child.GetName()} = {Convert.ToString(ConfigParser.GetValue(child), CultureInfo.InvariantCulture)}");
         }
     }
 }

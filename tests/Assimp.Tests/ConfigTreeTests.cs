@@ -85,6 +85,7 @@ public class ConfigTreeTests
 
         Assert.Equal("Base \"car\"", ConfigParser.GetValue(baseClass.FindEntry("name")));
         Assert.Equal(10, ConfigParser.GetValue(baseClass.FindEntry("speed")));
+        Assert.Equal(1.5f, ConfigParser.GetValue(baseClass.FindEntry("mass")));
         Assert.Equal(5000000000L, ConfigParser.GetValue(baseClass.FindEntry("big")));
         Assert.Equal(true, ConfigParser.GetValue(baseClass.FindEntry("armed")));
     }

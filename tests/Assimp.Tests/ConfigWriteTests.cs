@@ -105,6 +105,9 @@ public class ConfigWriteTests
             ConfigParser.Logger("hello");
             Assert.False(ConfigParser.Parse(Entry.Create(), folder.Write("bad.cpp", "class A\n{\n    x = ;\n};")));
             ConfigParser.FindEntry(Entry.Create(), "CfgNone", "X");
+            var vehicles = folder.Parse("class CfgVehicles { class Car { fuel = 0.75; }; };");
+            ConfigParser.FindEntry(vehicles, "CfgVehicles", "Plane", "wings");
+            ConfigParser.FindEntry(vehicles, "CfgVehicles", "Car", "Trailer");
         }
         finally
         {
@@ -116,6 +119,8 @@ public class ConfigWriteTests
             Assert.Contains("hello", Messages);
             Assert.Contains(Messages, m => m.Contains("bad.cpp(3)"));
             Assert.Contains(Messages, m => m.StartsWith("Could not find CfgNone"));
+            Assert.Contains(Messages, m => m.StartsWith("Could not find Plane"));
+            Assert.Contains(Messages, m => m.StartsWith("Could not find Trailer"));
         }
     }
 }
