@@ -410,7 +410,9 @@ namespace Assimp
                     }
                     else if (arrayType == ConfigParser.Type.Bool)
                     {
-                        if (typeof(T).Equals(typeof(Int64)))
+                        if (typeof(T).Equals(typeof(bool)))
+                            list.Add(ConfigParser.GetArrayElementBooleanValue(ptr));
+                        else if (typeof(T).Equals(typeof(Int64)))
                             list.Add(ConfigParser.GetArrayElementInt64Value(ptr));
                         else if (typeof(T).Equals(typeof(double)))
                             list.Add(ConfigParser.GetArrayElementDoubleValue(ptr));
@@ -559,10 +561,6 @@ namespace Assimp
             if (ConfigParser.IsArray(entry))
             {
                 ulong size = ConfigParser.GetSize(entry);
-                if (size < 1)
-                {
-                    size = 1;
-                }
                 array = new string[size];
 
                 for (uint j = 0; j < size; j++)

@@ -124,6 +124,7 @@ public class ConfigTreeTests
         Assert.Equal(new[] { 1f, 2.5f, 3e9f }, ConfigParser.GetList<float>(baseClass.FindEntry("nums")));
         Assert.Equal(new[] { 1L, 2L, 3000000000L }, ConfigParser.FindList<long>(baseClass, "nums"));
         Assert.Equal(new[] { "a" }, ConfigParser.FindList<string>(baseClass, "tags"));
+        Assert.Equal(new[] { false }, ConfigParser.FindList<bool>(baseClass, "tags"));
     }
 
     [Fact]
@@ -136,7 +137,9 @@ public class ConfigTreeTests
         Assert.Null(ConfigParser.ParseArrayWithItemTypes(baseClass.FindEntry("speed"), new List<ConfigParser.Type>()));
         Assert.Empty(ConfigParser.FindList<int>(baseClass, "none"));
         Assert.Empty(ConfigParser.FindList<string>(baseClass, "nums"));
-        Assert.Empty(ConfigParser.ParseArray(folder.Parse(Config).FindEntryPath("CfgPatches.Test.units")));
+        var units = folder.Parse(Config).FindEntryPath("CfgPatches.Test.units");
+        Assert.Empty(ConfigParser.ParseArray(units));
+        Assert.Empty(ConfigParser.ParseArrayWithItemTypes(units, new List<ConfigParser.Type>()));
     }
 
     [Fact]
