@@ -95,6 +95,10 @@ public class ConfigFileTests
         var model = new ConfigFile(new Model()).Open(WriteModelFolder(folder)).Model;
         model.ParseModels();
         Assert.Equal(new[] { "Car", "Default", "Truck" }, model._modelEntries.Keys.Order());
+        // A second ParseModels reads the tree as it is now.
+        model._entry.FindEntry("CfgModels").AddClass("Bus");
+        model.ParseModels();
+        Assert.Equal(new[] { "Bus", "Car", "Default", "Truck" }, model._modelEntries.Keys.Order());
 
         Assert.NotEqual(Entry.Zero, model.AddSection("car", "light"));
         Assert.NotEqual(Entry.Zero, model.AddSection(model._modelEntries["Default"], "more"));
@@ -140,6 +144,8 @@ public class ConfigFileTests
     {
         using var folder = new TempFolder();
         var material = new Material(folder.Parse(Rvmat, "source.rvmat"));
+        material.Parse();
+        // A second Parse reads the same stages again.
         material.Parse();
         Assert.Equal(new[] { 0.5f, 0.5f, 0.5f, 1f }, material._diffuse);
         Assert.Equal(50f, material._specularPower);

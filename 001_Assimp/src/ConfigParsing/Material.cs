@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Assimp.ConfigParsing
 {
@@ -170,12 +171,12 @@ namespace Assimp.ConfigParsing
                 if (IntPtr.Zero == ConfigParser.AddTextValue(entry, "uvSource", stage._uvSource)) { return false; }
             }
 
-            // Add the uvtransform
-            if (null != stage._uvTransform && new UVTransform() != stage._uvTransform)
+            // Add the uvtransform, unless each of its lists holds the default values
+            var defaults = new UVTransform();
+            if (null != stage._uvTransform && !(defaults._aside.SequenceEqual(stage._uvTransform._aside)
+                && defaults._up.SequenceEqual(stage._uvTransform._up) && defaults._dir.SequenceEqual(stage._uvTransform._dir)
+                && defaults._pos.SequenceEqual(stage._uvTransform._pos)))
             {
-                // UVTransform is a class without its own equality, so the comparison above checks
-                // references; since a new instance never matches, any non-null transform is
-                // written.
                 var uvEntry = ConfigParser.AddClass(entry, "uvTransform");
                 if (IntPtr.Zero == uvEntry) { return false; }
 
@@ -258,8 +259,9 @@ namespace Assimp.ConfigParsing
 
             if (Entry.Zero != _entry)
             {
-                // Every field is read from the root entry, and stages are read back into _stages;
-                // a zero entry leaves all fields unchanged.
+                // Every field is read from the root entry, and stages are read back into a cleared
+                // _stages; a zero entry leaves all fields unchanged.
+                _stages.Clear();
                 _ambient = ConfigParser.FindList<float>(_entry, "ambient");
                 _diffuse = ConfigParser.FindList<float>(_entry, "diffuse");
                 _forcedDiffuse = ConfigParser.FindList<float>(_entry, "forcedDiffuse");
@@ -280,8 +282,8 @@ namespace Assimp.ConfigParsing
                 if (Entry.Zero != name) { _surfaceInfo = ConfigParser.EntryToString(name); }
 
                 // Get stages
+                ParseStage(ConfigParser.FindEntry(_entry, "Stage0"));
                 ParseStage(ConfigParser.FindEntry(_entry, "Stage1"));
-                // Stage0 is not read; only Stage1 to Stage7 and StageTI are looked up.
                 ParseStage(ConfigParser.FindEntry(_entry, "Stage2"));
                 ParseStage(ConfigParser.FindEntry(_entry, "Stage3"));
                 ParseStage(ConfigParser.FindEntry(_entry, "Stage4"));

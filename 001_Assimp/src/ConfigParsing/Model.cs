@@ -17,8 +17,9 @@ namespace Assimp.ConfigParsing
         public Dictionary<string, Entry> _modelEntries = new Dictionary<string, Entry>();
         public void ParseModels()
         {
-            // CfgModels is looked up on every call, so ParseModels always works on the tree as it
-            // is now.
+            // CfgModels is looked up on every call, and the lookup is refilled from it, so
+            // ParseModels always works on the tree as it is now.
+            _modelEntries.Clear();
             var cfgModelsEntryPointer = ConfigParser.FindEntry((IntPtr)_entry, "CfgModels");
             if (Entry.Zero != cfgModelsEntryPointer)
             {
@@ -35,8 +36,6 @@ namespace Assimp.ConfigParsing
                         // Entries whose name converts to an empty string are skipped rather than
                         // stored under an empty key.
                         if (modelName.Length <= 0) continue;
-                        // Add throws on a name that is already present. A second ParseModels on
-                        // the same instance therefore throws at the first name it stored before.
                         _modelEntries.Add(modelName, (Entry)modelEntryPointer);
                     }
                 }

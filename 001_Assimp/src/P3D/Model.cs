@@ -35,7 +35,8 @@ namespace Assimp.P3D
             // Starts as UnknownError, so Load reports failure unless the native call writes
             // another code.
             ErrorCode error = ErrorCode.UnknownError;
-            // Any earlier handle is replaced without being released.
+            // An earlier handle is released before it is replaced.
+            if (m_modelPointer != 0) { Release(); }
             m_modelPointer = Unmanaged.AssimpLibrary.Instance.P3D_Model_Load(fileName, ref error);
             return error;
         }
