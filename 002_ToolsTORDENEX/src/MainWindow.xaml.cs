@@ -875,8 +875,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     private async void PopulateClassData(ConfigTreeViewItem classItem)
     {
-        // This cancels the previous population. The new token is checked only once, before loading
-        // starts.
+        // This cancels the previous population. The new token is checked before loading starts
+        // and again once the rows are read, so a superseded load leaves the grid to the newer one.
         GetClassDataCancellation.Cancel();
         GetClassDataCancellation = new CancellationTokenSource();
         var cancelToken = GetClassDataCancellation.Token;
@@ -895,6 +895,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 InheritanceData = new ObservableCollection<InheritanceItem>();
                 ClassData = await GetClassData(classItem);
                 InheritanceData = await GetInheritanceData(classItem);
+                cancelToken.ThrowIfCancellationRequested();
                 ClassEditor.ItemsSource = ClassData;
                 classItem.ClassVariables = ClassData;
                 // The visible tree holds clones made by RunFiltering. The loaded rows and
@@ -907,6 +908,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             }
             catch (OperationCanceledException e)
             {
+                return;
             }
         }
         else
@@ -1220,7 +1222,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         var f = IsolatedStorageFile.GetUserStoreForApplication();
         if (f.FileExists(@"TORDENEX/Bookmarks.xml"))
         {
-            var filestream = f.OpenFile(@"TORDENEX/Bookmarks.xml", FileMode.Open, FileAccess.Read);
+            using var filestream = f.OpenFile(@"TORDENEX/Bookmarks.xml", FileMode.Open, FileAccess.Read);
             var xmlDoc = new XmlDocument();
             xmlDoc.Load(filestream);
             var savedClasses = xmlDoc.SelectNodes("//Path");
@@ -1650,7 +1652,8 @@ private void ProcessHTMLManual(string manualPath, HtmlAgilityPack.HtmlDocument h
             // after "content=" (8 characters) is A|B.
             content = Regex.Replace(content, @"[""<>]", "");
             content = content.Substring(content.IndexOf("content=") + 8);
-            CreateParameterClass(content, manualPath);
+            // Row details read ClassManuals on pool threads while this thread fills it.
+            lock (ClassManuals) CreateParameterClass(content, manualPath);
         }
 }
 
@@ -1714,10 +1717,14 @@ private bool FillInParameterInfo(HtmlAgilityPack.HtmlDocument htmlDoc, string xp
 private ParameterDetails GetParameterInfo(string className, string parameter, string parameterValue,
     ref bool descriptionFound, Dictionary<string, List<string>> classManuals)
 {
-    var manualAddresses = new List<string>();
+    List<string>? manualAddresses;
     var web = new HtmlWeb();
     var pDetails = new ParameterDetails();
-    if (classManuals.TryGetValue(className, out manualAddresses))
+    // The manual parsing thread adds to the dictionary and its lists under this lock, so the
+    // addresses are copied under it.
+    lock (classManuals)
+        manualAddresses = classManuals.TryGetValue(className, out var addresses) ? addresses.ToList() : null;
+    if (manualAddresses != null)
     {
         foreach (var manual in manualAddresses)
         {
