@@ -1062,8 +1062,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         f.CreateDirectory(@"TORDENEX");
         // CreateFile replaces any earlier file. The serialized Path elements are what
         // ReadSavedBookmarksXml reads back with "//Path".
-        var fs = f.CreateFile(@"TORDENEX/Bookmarks.xml");
-        xmlSerializer.Serialize(fs, BookmarkedClasses);
+        using (var fs = f.CreateFile(@"TORDENEX/Bookmarks.xml"))
+            xmlSerializer.Serialize(fs, BookmarkedClasses);
 
         SaveSettings();
         Close();
@@ -1203,7 +1203,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         var path = PathProvider.GetBasePath(false) + "/settings/AllowedClasses.csv";
         if (File.Exists(path))
         {
-            var file = File.OpenText(path);
+            using var file = File.OpenText(path);
             while (!file.EndOfStream)
             {
                 var line = file.ReadLine();
@@ -1587,7 +1587,7 @@ private void Bookmark_Click(object sender, RoutedEventArgs e)
 // Parse manuals
 private void ParseLocalManuals(string manualLinks)
 {
-    var file = File.OpenText(manualLinks);
+    using var file = File.OpenText(manualLinks);
     string line;
     while ((line = file.ReadLine()) != null)
         CreateParameterClasses(line, PathProvider.GetBasePath(false) + "/docs");
@@ -1884,9 +1884,9 @@ public void SaveAsConfigPatch(bool buildPBO)
 
     var dir = DefaultAddonLocation + "\\" + patchName;
     var saveState = SavePatch(newPatch, dir);
-    // With buildPBO set, the saved folder is packed and the method returns without the save
-    // dialog.
-    if (buildPBO)
+    // With buildPBO set, a saved folder is packed and the method returns without the save
+    // dialog. A failed save reports the failure instead.
+    if (buildPBO && saveState)
     {
         BuildPBO(dir, patchName);
         return;
@@ -2357,7 +2357,8 @@ private bool IsAllowedBaseClass(string parentPath, string basePath)
     // starts with it. It is also accepted when it is a sibling, so its parent equals the new
     // class's parent. For example, with parent "configFile>>CfgA", the base "configFile>>CfgA>>X"
     // passes and "configFile>>CfgB>>X" fails. Comparisons ignore case.
-    if (!parentPath.StartsWith(basePath, StringComparison.InvariantCultureIgnoreCase))
+    // Whole segments are compared, so "configFile>>Cfg" is no ancestor of "configFile>>CfgA".
+    if (!(parentPath + ">>").StartsWith(basePath + ">>", StringComparison.InvariantCultureIgnoreCase))
     {
         var lastIndex = basePath.LastIndexOf(">>");
         // The base path with its last segment removed is the base class's parent.
@@ -2882,7 +2883,7 @@ private async void ImportBatchChanges()
     // Read csv file content
     if (!string.IsNullOrEmpty(BatchImportFile))
     {
-        var reader = File.OpenText(BatchImportFile);
+        using var reader = File.OpenText(BatchImportFile);
         reader.ReadLine();
         var allClassChanges = new Dictionary<string, List<string[]>>();
         while (!reader.EndOfStream)
