@@ -875,8 +875,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     private async void PopulateClassData(ConfigTreeViewItem classItem)
     {
-        // This cancels the previous population. The new token is checked only once, before loading
-        // starts.
+        // This cancels the previous population. The new token is checked before loading starts
+        // and again once the rows are read, so a superseded load leaves the grid to the newer one.
         GetClassDataCancellation.Cancel();
         GetClassDataCancellation = new CancellationTokenSource();
         var cancelToken = GetClassDataCancellation.Token;
@@ -895,6 +895,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 InheritanceData = new ObservableCollection<InheritanceItem>();
                 ClassData = await GetClassData(classItem);
                 InheritanceData = await GetInheritanceData(classItem);
+                cancelToken.ThrowIfCancellationRequested();
                 ClassEditor.ItemsSource = ClassData;
                 classItem.ClassVariables = ClassData;
                 // The visible tree holds clones made by RunFiltering. The loaded rows and
@@ -907,6 +908,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             }
             catch (OperationCanceledException e)
             {
+                return;
             }
         }
         else
@@ -1060,8 +1062,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         f.CreateDirectory(@"TORDENEX");
         // CreateFile replaces any earlier file. The serialized Path elements are what
         // ReadSavedBookmarksXml reads back with "//Path".
-        var fs = f.CreateFile(@"TORDENEX/Bookmarks.xml");
-        xmlSerializer.Serialize(fs, BookmarkedClasses);
+        using (var fs = f.CreateFile(@"TORDENEX/Bookmarks.xml"))
+            xmlSerializer.Serialize(fs, BookmarkedClasses);
 
         SaveSettings();
         Close();
@@ -1201,7 +1203,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         var path = PathProvider.GetBasePath(false) + "/settings/AllowedClasses.csv";
         if (File.Exists(path))
         {
-            var file = File.OpenText(path);
+            using var file = File.OpenText(path);
             while (!file.EndOfStream)
             {
                 var line = file.ReadLine();
@@ -1220,7 +1222,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         var f = IsolatedStorageFile.GetUserStoreForApplication();
         if (f.FileExists(@"TORDENEX/Bookmarks.xml"))
         {
-            var filestream = f.OpenFile(@"TORDENEX/Bookmarks.xml", FileMode.Open, FileAccess.Read);
+            using var filestream = f.OpenFile(@"TORDENEX/Bookmarks.xml", FileMode.Open, FileAccess.Read);
             var xmlDoc = new XmlDocument();
             xmlDoc.Load(filestream);
             var savedClasses = xmlDoc.SelectNodes("//Path");
@@ -1585,7 +1587,7 @@ private void Bookmark_Click(object sender, RoutedEventArgs e)
 // Parse manuals
 private void ParseLocalManuals(string manualLinks)
 {
-    var file = File.OpenText(manualLinks);
+    using var file = File.OpenText(manualLinks);
     string line;
     while ((line = file.ReadLine()) != null)
         CreateParameterClasses(line, PathProvider.GetBasePath(false) + "/docs");
@@ -1650,7 +1652,8 @@ private void ProcessHTMLManual(string manualPath, HtmlAgilityPack.HtmlDocument h
             // after "content=" (8 characters) is A|B.
             content = Regex.Replace(content, @"[""<>]", "");
             content = content.Substring(content.IndexOf("content=") + 8);
-            CreateParameterClass(content, manualPath);
+            // Row details read ClassManuals on pool threads while this thread fills it.
+            lock (ClassManuals) CreateParameterClass(content, manualPath);
         }
 }
 
@@ -1714,10 +1717,14 @@ private bool FillInParameterInfo(HtmlAgilityPack.HtmlDocument htmlDoc, string xp
 private ParameterDetails GetParameterInfo(string className, string parameter, string parameterValue,
     ref bool descriptionFound, Dictionary<string, List<string>> classManuals)
 {
-    var manualAddresses = new List<string>();
+    List<string>? manualAddresses;
     var web = new HtmlWeb();
     var pDetails = new ParameterDetails();
-    if (classManuals.TryGetValue(className, out manualAddresses))
+    // The manual parsing thread adds to the dictionary and its lists under this lock, so the
+    // addresses are copied under it.
+    lock (classManuals)
+        manualAddresses = classManuals.TryGetValue(className, out var addresses) ? addresses.ToList() : null;
+    if (manualAddresses != null)
     {
         foreach (var manual in manualAddresses)
         {
@@ -1877,9 +1884,9 @@ public void SaveAsConfigPatch(bool buildPBO)
 
     var dir = DefaultAddonLocation + "\\" + patchName;
     var saveState = SavePatch(newPatch, dir);
-    // With buildPBO set, the saved folder is packed and the method returns without the save
-    // dialog.
-    if (buildPBO)
+    // With buildPBO set, a saved folder is packed and the method returns without the save
+    // dialog. A failed save reports the failure instead.
+    if (buildPBO && saveState)
     {
         BuildPBO(dir, patchName);
         return;
@@ -2350,7 +2357,8 @@ private bool IsAllowedBaseClass(string parentPath, string basePath)
     // starts with it. It is also accepted when it is a sibling, so its parent equals the new
     // class's parent. For example, with parent "configFile>>CfgA", the base "configFile>>CfgA>>X"
     // passes and "configFile>>CfgB>>X" fails. Comparisons ignore case.
-    if (!parentPath.StartsWith(basePath, StringComparison.InvariantCultureIgnoreCase))
+    // Whole segments are compared, so "configFile>>Cfg" is no ancestor of "configFile>>CfgA".
+    if (!(parentPath + ">>").StartsWith(basePath + ">>", StringComparison.InvariantCultureIgnoreCase))
     {
         var lastIndex = basePath.LastIndexOf(">>");
         // The base path with its last segment removed is the base class's parent.
@@ -2875,7 +2883,7 @@ private async void ImportBatchChanges()
     // Read csv file content
     if (!string.IsNullOrEmpty(BatchImportFile))
     {
-        var reader = File.OpenText(BatchImportFile);
+        using var reader = File.OpenText(BatchImportFile);
         reader.ReadLine();
         var allClassChanges = new Dictionary<string, List<string[]>>();
         while (!reader.EndOfStream)
