@@ -2,7 +2,7 @@ using System.ComponentModel;
 
 namespace Tools.TORDENEX;
 
-public class ChangedVariable : ICloneable
+public class ChangedVariable : INotifyPropertyChanged, ICloneable
 {
     #region Public fields
 

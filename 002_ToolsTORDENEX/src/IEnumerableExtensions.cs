@@ -11,6 +11,5 @@ public static class IEnumerableExtensions
 
     public static IEnumerable<T> Flatten<T>(this IEnumerable<T> source, Func<T, IEnumerable<T>> selector) =>
         source
-            .SelectMany(x => x.Flatten(selector))
-            .Concat(source);
+            .SelectMany(x => x.Flatten(selector));
 }

@@ -95,7 +95,9 @@ namespace Tools.TORDENEX
 
         public object Clone()
         {
-            return MemberwiseClone();
+            var clone = new ObservableCollectionEx<T>();
+            clone.AddRangeQuiet(Items);
+            return clone;
         }
 
         public int FindIndexOfConfigTreeViewItem(string name)
@@ -121,8 +123,8 @@ namespace Tools.TORDENEX
                 return ~index;
             }
 
-            // An exact name match returns 0, not the match position.
-            return 0;
+            // An exact name match returns the match position.
+            return index;
         }
 
         public SemaphoreSlim semaphore = new SemaphoreSlim(1,1);

@@ -64,6 +64,7 @@ public class WpfFreeRulesTests
     [InlineData("CfgB", 1)]
     [InlineData("Cfg", 0)]
     [InlineData("CfgZ", 3)]
+    [InlineData("CfgC", 1)]
     public void ClassTakenBackIntoTheFilteredTreeGoesToItsSortedPlace(string name, int expected)
     {
         var items = new ObservableCollectionEx<ConfigTreeViewItem>();
@@ -73,6 +74,48 @@ public class WpfFreeRulesTests
         }
 
         Assert.Equal(expected, items.FindIndexOfConfigTreeViewItem(name));
+    }
+
+    [Fact]
+    public void ClonedCollectionOwnsItsItems()
+    {
+        var items = new ObservableCollectionEx<string> { "a" };
+        var clone = (ObservableCollectionEx<string>)items.Clone();
+        clone.Add("b");
+        Assert.Equal(new[] { "a" }, items);
+        Assert.Equal(new[] { "a", "b" }, clone);
+    }
+
+    [Fact]
+    public void FlattenYieldsEachNodeOnceAfterItsChildren()
+    {
+        var a = new ConfigTreeViewItem { Name = "A" };
+        a.Items.Add(new ConfigTreeViewItem { Name = "B" });
+        var roots = new[] { a, new ConfigTreeViewItem { Name = "C" } };
+        Assert.Equal(new[] { "B", "A", "C" }, roots.Flatten(x => x.Items).Select(x => x.Name));
+    }
+
+    [Fact]
+    public async Task LookupsWaitWhileTheItemsAreLocked()
+    {
+        var root = new ConfigTreeViewItem { Name = "configFile" };
+        var a = new ConfigTreeViewItem { Name = "CfgA", Parent = root };
+        root.Items.Add(a);
+
+        root.Items.semaphore.Wait();
+        var lookup = Task.Run(() =>
+        {
+            var found = true;
+            var last = root;
+            ConfigItemHelper.IsIncluded(root, new[] { "configFile", "CfgA" }, 1, ref found, ref last);
+            var single = root;
+            ConfigItemHelper.IsIncludedSingleLayer(root, "cfga", ref single);
+            return (last, single);
+        });
+        Assert.NotSame(lookup, await Task.WhenAny(lookup, Task.Delay(200)));
+        root.Items.semaphore.Release();
+        Assert.Equal((a, a), await lookup);
+        Assert.Equal(1, root.Items.semaphore.CurrentCount);
     }
 
     [Theory]
@@ -106,5 +149,7 @@ public class WpfFreeRulesTests
         var again = (PendingChange)change.Clone();
         Assert.Same(again, again.ChangedVariables[0].ParentPendingChange);
         Assert.Equal(("configFile >> CfgA", true, "configFile>>Base"), (again.Path, again.AddedClass, again.BaseClassPath));
+        // A pending change's value edited in the list reaches its bound cell.
+        Assert.IsAssignableFrom<System.ComponentModel.INotifyPropertyChanged>(again.ChangedVariables[0]);
     }
 }

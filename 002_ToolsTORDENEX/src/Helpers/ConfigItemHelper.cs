@@ -30,24 +30,20 @@ namespace Tools.TORDENEX.Helpers {
             if (level > classes.Length - 1)  // Included
                 return;
 
-            Application.Current.Dispatcher.InvokeAsync(async () => {
-                await ctvi.Items.semaphore.WaitAsync();
-            });
-            foreach (ConfigTreeViewItem subCtvi in ctvi.Items) {
-                // Case-insensitive with invariant culture. The first matching child wins, so
-                // duplicate names resolve to the earliest one.
-                if (subCtvi.Name.Equals(classes[level], System.StringComparison.InvariantCultureIgnoreCase)) { // Found
-                    lastFoundItem = subCtvi;
-                    IsIncluded(subCtvi, classes, ++level, ref isIncluded, ref lastFoundItem);
-                    Application.Current.Dispatcher.InvokeAsync(() => {
-                        ctvi.Items.semaphore.Release();
-                    });
-                    return;
+            ctvi.Items.semaphore.Wait();
+            try {
+                foreach (ConfigTreeViewItem subCtvi in ctvi.Items) {
+                    // Case-insensitive with invariant culture. The first matching child wins, so
+                    // duplicate names resolve to the earliest one.
+                    if (subCtvi.Name.Equals(classes[level], System.StringComparison.InvariantCultureIgnoreCase)) { // Found
+                        lastFoundItem = subCtvi;
+                        IsIncluded(subCtvi, classes, ++level, ref isIncluded, ref lastFoundItem);
+                        return;
+                    }
                 }
-            }
-            Application.Current.Dispatcher.InvokeAsync(() => {
+            } finally {
                 ctvi.Items.semaphore.Release();
-            });
+            }
             // On a miss, lastFoundItem is the parent where matching stopped. For example, a path
             // A>>B>>C against a tree with only A>>B leaves it at B with isIncluded false.
             isIncluded = false;
@@ -65,21 +61,17 @@ namespace Tools.TORDENEX.Helpers {
         {
             // An empty name does no lookup and leaves foundItem unchanged.
             if (name.Length > 0) {
-                Application.Current.Dispatcher.InvokeAsync(async () => {
-                    await ctvi.Items.semaphore.WaitAsync();
-                });
-                foreach (ConfigTreeViewItem subCtvi in ctvi.Items) {
-                    if (subCtvi.Name.Equals(name, System.StringComparison.InvariantCultureIgnoreCase)) {
-                        foundItem = subCtvi;
-                        Application.Current.Dispatcher.InvokeAsync(() => {
-                            ctvi.Items.semaphore.Release();
-                        });
-                        return;
+                ctvi.Items.semaphore.Wait();
+                try {
+                    foreach (ConfigTreeViewItem subCtvi in ctvi.Items) {
+                        if (subCtvi.Name.Equals(name, System.StringComparison.InvariantCultureIgnoreCase)) {
+                            foundItem = subCtvi;
+                            return;
+                        }
                     }
-                }
-                Application.Current.Dispatcher.InvokeAsync(() => {
+                } finally {
                     ctvi.Items.semaphore.Release();
-                });
+                }
             }
         }
 
