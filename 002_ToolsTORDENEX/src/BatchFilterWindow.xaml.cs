@@ -194,9 +194,9 @@ namespace Tools.TORDENEX {
                 ProcessBar.Visibility = Visibility.Visible;
 
                 List<List<Tuple<int, int, string>>> operationList = CreateOperationLists();
-                // Deferred like in FullCacheBatchExport: cloning happens when the task builds
-                // listChanges.
-                IEnumerable<PendingChange> changesCopy = mainWindow.PendingChanges.Select(x => (PendingChange)x.Clone());
+                // Cloned here on the UI thread, which owns PendingChanges, before the task reads
+                // them.
+                IEnumerable<PendingChange> changesCopy = mainWindow.PendingChanges.Select(x => (PendingChange)x.Clone()).ToList();
                 Task.Run(() => {
                     List<PendingChange> listChanges = new List<PendingChange>(changesCopy);
 
@@ -206,8 +206,8 @@ namespace Tools.TORDENEX {
                     foreach (var classGroup in filteredChanges.GroupBy(x => x.Path)) {
                         changesToSave.Add(MergeChanges(classGroup));
                     }
-                }).ContinueWith((_) => {
-                    WriteCSVFile(changesToSave);
+                }).ContinueWith((task) => {
+                    WriteCSVFile(changesToSave, task.Exception);
                 });
             }
         }
@@ -223,11 +223,19 @@ namespace Tools.TORDENEX {
         /// <summary>
         /// Marshals to the UI thread, because callers run on worker tasks and this code touches
         /// controls and shows dialogs. Every path must hide the progress bar and re-enable the
-        /// buttons; otherwise the window cannot be closed.
+        /// buttons; otherwise the window cannot be closed. A fault of the task that gathered the
+        /// changes is shown and no file is written.
         /// </summary>
-        private void WriteCSVFile(ObservableCollection<PendingChange> changesToSave) {
+        private void WriteCSVFile(ObservableCollection<PendingChange> changesToSave, Exception? fault = null) {
             Application.Current.Dispatcher.BeginInvoke(() => {
                 if (Owner is MainWindow mainWindow) {
+
+                    if (fault != null) {
+                        mainWindow.ShowMessage(true, Properties.Resources.AppName, "Export failed: " + fault.GetBaseException().Message);
+                        ProcessBar.Visibility = Visibility.Hidden;
+                        EnableDisableExportButtons(true);
+                        return;
+                    }
 
                     if (!Directory.Exists(mainWindow.DefaultAddonLocation)) {
                         mainWindow.ShowMessage(true, Properties.Resources.AppName,
@@ -328,8 +336,8 @@ namespace Tools.TORDENEX {
                     foreach (var classGroup in filteredChanges.GroupBy(x => x.Path)) {
                         changesToSave.Add(MergeChanges(classGroup));
                     }
-                }).ContinueWith((_) => {
-                    WriteCSVFile(changesToSave);
+                }).ContinueWith((task) => {
+                    WriteCSVFile(changesToSave, task.Exception);
                 });
             }
         }

@@ -30,15 +30,15 @@ namespace Tools.TORDENEX
 			DataContext	= this;
 			InitializeComponent();
 			// This DispatcherTimer constructor starts the timer at once. The next line stops it so
-			// nothing fires before the first click. 250 ms is the window in which a second click
-			// cancels the single-click action.
-			BreadCrumbTimer = new DispatcherTimer(new TimeSpan(0, 0, 0, 0, 250), DispatcherPriority.Background,	BreadCrumbTimer_Tick, System.Windows.Threading.Dispatcher.CurrentDispatcher);
+			// nothing fires before the first click. The system double-click time is the window in
+			// which a second click cancels the single-click action.
+			BreadCrumbTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(System.Windows.Forms.SystemInformation.DoubleClickTime), DispatcherPriority.Background,	BreadCrumbTimer_Tick, System.Windows.Threading.Dispatcher.CurrentDispatcher);
 			BreadCrumbTimer?.Stop();
 		}
 		#region Event Handlers
 		/// <summary>
-		/// The timer is stopped first so one click selects the tree item once instead of every 250
-		/// ms.
+		/// The timer is stopped first so one click selects the tree item once instead of on every
+		/// tick.
 		/// </summary>
 		private void BreadCrumbTimer_Tick(object? sender, EventArgs e)
 		{

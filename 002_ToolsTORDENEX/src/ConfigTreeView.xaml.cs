@@ -209,6 +209,7 @@ public partial class ConfigTreeView : INotifyPropertyChanged
         
         if (ancestors is null)
         {
+            mainWindow.Cursor = System.Windows.Input.Cursors.Arrow;
             return;
         }
 
@@ -244,6 +245,7 @@ public partial class ConfigTreeView : INotifyPropertyChanged
 
                 if (indexToSelect < 0)
                 {
+                    mainWindow.Cursor = System.Windows.Input.Cursors.Arrow;
                     return;
                 }
 
@@ -275,5 +277,7 @@ public partial class ConfigTreeView : INotifyPropertyChanged
                 parentControl = treeViewItem;
             }
         }
+
+        mainWindow.Cursor = System.Windows.Input.Cursors.Arrow;
     }
 }

@@ -53,9 +53,8 @@ public partial class HierarchyDataGrid
     }
 
     /// <summary>
-    /// Returns the index of the brace that closes the first one, e.g. 4 for "{a,b},c". Callers pass
-    /// text starting with '{', otherwise the counts are equal at index 0 and 0 is returned; -1
-    /// means the braces never balance.
+    /// Returns the index of the brace that closes the first one, e.g. 4 for "{a,b},c" and 5 for
+    /// " {a,b},c"; text before the first brace is skipped. -1 means the braces never balance.
     /// </summary>
     private int FindIndexOfBelongingBracket(string value)
     {
@@ -73,7 +72,7 @@ public partial class HierarchyDataGrid
                 closed++;
             }
 
-            if (closed == opened)
+            if (opened > 0 && closed == opened)
             {
                 return i;
             }
@@ -157,8 +156,9 @@ public partial class HierarchyDataGrid
                 && e.Row.Item is EditingRow employee && employee.Value != null)
             {
                 // Nested rows are split with their outer braces removed, the same rule the editing
-                // window applies to the full value.
-                childDataGrid.SplitArrayValues(employee.Value.Substring(1, employee.Value.Length - 2));
+                // window applies to the full value; spaces around the braces are dropped first.
+                var nestedValue = employee.Value.Trim();
+                childDataGrid.SplitArrayValues(nestedValue.Substring(1, nestedValue.Length - 2));
             }    
     }
 
