@@ -1,3 +1,5 @@
+using System.Reflection;
+using Microsoft.CodeAnalysis;
 using Tools.ModelExchanger.Plugins.Common.Script;
 using Xunit;
 using ScriptLoadContext = Tools.ModelExchanger.Plugins.Common.Script.AssemblyLoadContext;
@@ -56,6 +58,33 @@ public class ScriptTests
         var context = new ScriptLoadContext(Path.GetDirectoryName(dll)!, temp.Path, dll, "test", true);
         dynamic a = Activator.CreateInstance(context.LoadFromPath(dll)!.GetType("A")!)!;
         Assert.Equal(42, (int)a.Value);
+        context.Unload();
+    }
+
+    [Fact]
+    public async Task GetTypes_FindsEachReferenceInThePluginFolder_AndLetsGoOfTheResolveAfterAFailedScan()
+    {
+        using var temp = new TempFolder();
+        var plugin = Directory.CreateDirectory(Path.Combine(temp.Path, "plugin")).FullName;
+        var references = new List<MetadataReference>();
+        foreach (var name in new[] { "ScanBaseA", "ScanBaseB", "ScanMissing" })
+        {
+            var dll = Path.Combine(name == "ScanMissing" ? temp.Path : plugin, name + ".dll");
+            Assert.True(await CSharpScriptCompilerHelper.Compile(temp.File(name, $"public class {name} {{ }}"), assemblyFileName: dll));
+            references.Add(MetadataReference.CreateFromFile(dll));
+        }
+        var good = Path.Combine(temp.Path, "ScanGood.dll");
+        var bad = Path.Combine(temp.Path, "ScanBad.dll");
+        Assert.True(await CSharpScriptCompilerHelper.Compile(temp.File("ScanGood", "public class A : ScanBaseA { } public class B : ScanBaseB { }"), assemblyFileName: good, additionalReferences: references));
+        Assert.True(await CSharpScriptCompilerHelper.Compile(temp.File("ScanBad", "public class C : ScanMissing { }"), assemblyFileName: bad, additionalReferences: references));
+        File.Delete(Path.Combine(temp.Path, "ScanMissing.dll"));
+
+        var context = new ScriptLoadContext(temp.Path, plugin, good, "test");
+        // Both base classes sit only in the plugin folder.
+        Assert.Equal(new[] { "A", "B" }, context.GetTypes(Assembly.LoadFile(good)).Select(type => type.Name).Order());
+        Assert.Throws<ReflectionTypeLoadException>(() => context.GetTypes(Assembly.LoadFile(bad)));
+        // After the failed scan the plugin folder is not searched for other loads.
+        Assert.Throws<FileNotFoundException>(() => Assembly.Load("ScanBaseA"));
         context.Unload();
     }
 

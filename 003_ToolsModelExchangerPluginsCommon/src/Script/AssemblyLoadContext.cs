@@ -213,14 +213,19 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 
         /// <summary>
         /// AssemblyResolve is hooked only for the GetTypes call, to resolve references reached
-        /// while reflecting; if GetTypes throws, the handler stays attached.
+        /// while reflecting; the handler is detached also when GetTypes throws.
         /// </summary>
         public Type[] GetTypes(Assembly assembly)
         {
             AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
-            var types = assembly.GetTypes();
-            AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
-            return types;
+            try
+            {
+                return assembly.GetTypes();
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
+            }
         }
 
         public Assembly? CurrentDomain_AssemblyResolve(object? sender, ResolveEventArgs args)
@@ -241,7 +246,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
             try
             {
                 // Detached around Assembly.Load so a failed load cannot re-enter this handler
-                // recursively; on failure the handler stays detached afterwards.
+                // recursively; on failure it is attached again in the catch.
                 AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
                 dll = Assembly.Load(assemblyName);
                 AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
@@ -250,6 +255,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
             catch (Exception)
             {
                 // Unable to find it on the first try, look in the plugin, cache and exe directories
+                AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
                 Log.Warn(_logName, string.Format(CultureInfo.InvariantCulture, Properties.Resources.UnableToFindDepFirstTry, assemblyName.FullName));
             }
 
