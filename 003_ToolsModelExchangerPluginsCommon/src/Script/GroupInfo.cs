@@ -119,10 +119,11 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
         public bool CheckHasChanged(MultiFileChecksum? checksum = null)
         {
             // Without a checksum passed in, a temporary one is built from the current sources. It
-            // is not disposed here, and its result is not stored.
+            // is disposed here, and its result is not stored.
             if (checksum == null)
             {
-                checksum = new MultiFileChecksum(_sourceFilePaths, Path.ChangeExtension(DllFileName, ".checksum"));
+                using var temporary = new MultiFileChecksum(_sourceFilePaths, Path.ChangeExtension(DllFileName, ".checksum"));
+                return !temporary.CheckSum();
             }
             // The check returns true when the stored checksum does not match the current sources.
             return !checksum.CheckSum();
@@ -235,7 +236,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
         public async Task<bool> Load(bool forceReload = false)
         {
             // The context is created once and reused. After a successful unload it is null again,
-            // so the next Load builds a fresh one.
+            // so the next Load, or the reload below, builds a fresh one.
             if (this.LoadContext == null)
             {
                 this.LoadContext = new AssemblyLoadContext(this.CachePath, this.PluginPath, this.DllFileName, this.LogName, true);
@@ -257,6 +258,9 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
             if (forceReload && IsLoaded)
             {
                 unloaded = await Unload();
+                // A successful unload drops the context, so the reload loads into a fresh one.
+                this.LoadContext ??= new AssemblyLoadContext(this.CachePath, this.PluginPath, this.DllFileName, this.LogName, true);
+                this.LoadContextWeakReference = new WeakReference(this.LoadContext);
             }
 
             // This loads when nothing is loaded yet, or when a reload was asked for. When a forced
@@ -318,6 +322,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
                             if (gcHandle.Target != null)
                             {
                             }
+                            gcHandle.Free();
                         }
                     }
                 }

@@ -402,8 +402,8 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 		{
 			if (this.MetadataReferences is not null)
 			{
-				// AddRange is applied to the bag and its result replaces the field. Nothing
-				// happens once the field is null, which is the case after an unload.
+				// AddRange is applied to the bag and its result replaces the field. An unload
+				// keeps the references.
 				this.MetadataReferences = this.MetadataReferences.AddRange(references);
 			}
 		}
@@ -432,10 +432,10 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 		public bool CheckHasChanged(FileChecksum? checksum = null)
 		{
 			// A new checksum object is created when none is given. It compares the source file
-			// against a ".checksum" file stored beside the cached dll. This method does not
-			// dispose a checksum object it creates.
-			checksum ??= new FileChecksum(sourceFileName: this.CsFileName, checksumFileName: System.IO.Path.ChangeExtension(this.DllFileName, ".checksum"));
-			return !checksum.CheckSum();
+			// against a ".checksum" file stored beside the cached dll. This method disposes a
+			// checksum object it creates.
+			using var created = checksum is null ? new FileChecksum(sourceFileName: this.CsFileName, checksumFileName: System.IO.Path.ChangeExtension(this.DllFileName, ".checksum")) : null;
+			return !(checksum ?? created!).CheckSum();
 		}
 
 		/// <summary>
@@ -536,6 +536,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 		public async Task<bool> Load(bool forceReload = false)
 		{
 			// The context is created only once and reused across reloads until an unload succeeds.
+			// A forced reload whose unload succeeds builds a fresh one.
 			// The weak reference is refreshed on every call so that an unload always watches the
 			// current context.
 			this.LoadContext ??= new AssemblyLoadContext(cachePath: CachePath, pluginPath: PluginPath, dllName: DllFileName, logName: LogName, true);
@@ -556,6 +557,9 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 			if (forceReload && IsLoaded)
 			{
 				success = await Unload();
+				// A successful unload drops the context, so the reload loads into a fresh one.
+				this.LoadContext ??= new AssemblyLoadContext(cachePath: CachePath, pluginPath: PluginPath, dllName: DllFileName, logName: LogName, true);
+				this.LoadContextWeakReference = new WeakReference(this.LoadContext);
 			}
 
 			// Without forceReload, an assembly that is already loaded is kept and reported as a
@@ -617,6 +621,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 							if (weakValue.Target is not null)
 							{
 							}
+							weakValue.Free();
 						}
 					}
 				}
@@ -639,7 +644,6 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 
 			// Free memory
 			this.LoadedAssembly = null;
-			this.MetadataReferences = null;
 
 			// Unload
 			this.LoadContext.Unload();
@@ -686,8 +690,6 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 			// Free memory
 			this.LoadedAssembly = null;
 			this.LoadContext = null;
-			this.MetadataReferences?.Clear();
-			this.MetadataReferences = null;
 
 			// The retry loop forces full collections and waits for finalizers until the context is
 			// collected or the retries run out; with the defaults, 333 retries at 66 ms each wait
@@ -730,8 +732,8 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 		public async Task<T?> Instantiate<T>()
 			where T : class
 		{
-			// This first block only reports a failure when no assembly is loaded; any exception it
-			// raises is swallowed.
+			// This first block only reports a failure when no assembly is loaded; an exception it
+			// raises ends the call with null.
 			try
 			{
 				this.OnInstantiateStarted?.Invoke(this, InfoEventArgs.Empty);
@@ -745,7 +747,11 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 					return null;
 				}
 			}
-			catch (Exception) { } // just to catch null ref exceptions
+			catch (Exception e)
+			{
+				Log.Error(LogName, e);
+				return null;
+			}
 
 			try
 			{
