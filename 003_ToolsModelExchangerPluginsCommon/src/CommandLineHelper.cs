@@ -451,30 +451,13 @@ namespace Tools.ModelExchanger.Plugins.Common
                 outputFileExtension = outputType;
             }
 
-            // The free-suffix search runs before the iteration step is appended, so it checks
-            // names without the "_step" part and in the directory chosen above, not the
-            // per-iteration folder chosen below.
-            var result = CommandLineHelper.FindNextAvailableSuffix(outputDirectory, extension, outputSuffix, outputFileExtension, forceOverwrite);
-            if (result != null)
-            {
-                outputSuffix = result;
-            }
-            else
-            {
-                return Enumerable.Empty<string>();
-            }
-
-
             if (context.ParseResult.HasOption(CommandLineHelper.IterationOption))
             {
                 var currentStep = context.ParseResult.GetValueForOption(CommandLineHelper.CurrentStepOption);
-                // With the iteration option, each step gets its own suffix, for example "_conv_1"
-                // becomes "_conv_1_3" at step 3.
+                // With the iteration option, each step gets its own suffix, for example "_conv"
+                // becomes "_conv_3" at step 3.
                 outputSuffix += $"_{currentStep}";
             }
-
-            commandLineArguments.Add("--" + CommandLineHelper.OutputSuffixOption.LongForm());
-            commandLineArguments.Add(outputSuffix);
 
             if (context.ParseResult.HasOption(CommandLineHelper.OutputDirectoryOption))
             {
@@ -533,6 +516,22 @@ namespace Tools.ModelExchanger.Plugins.Common
                     }
                 }
             }
+
+            // The free-suffix search runs once the iteration step is appended and the output
+            // folder is chosen, so it checks the very file this step writes.
+            var result = CommandLineHelper.FindNextAvailableSuffix(outputDirectory ?? string.Empty, extension, outputSuffix, outputFileExtension, forceOverwrite);
+            if (result != null)
+            {
+                outputSuffix = result;
+            }
+            else
+            {
+                return Enumerable.Empty<string>();
+            }
+
+            commandLineArguments.Add("--" + CommandLineHelper.OutputSuffixOption.LongForm());
+            commandLineArguments.Add(outputSuffix);
+
             commandLineArguments.Add("--" + CommandLineHelper.OutputDirectoryOption.LongForm());
             commandLineArguments.Add(outputDirectory ?? string.Empty);
 

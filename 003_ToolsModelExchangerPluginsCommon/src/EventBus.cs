@@ -36,8 +36,8 @@ public class EventBus
     public void UnRegisterControlAction(string actionName, string pluginName="")
     {
         Log.Debug(Properties.Resources.LoggerName, $"Unregistering control action {actionName} for plugin {pluginName}.");
-        // Matches on action and plugin name; First throws when no entry has that pair.
-        var key = _controlActions?.Keys.Where(entry => entry.Item1 == actionName && entry.Item2 == pluginName).First();
+        // Matches on action and plugin name; a pair that was never registered removes nothing.
+        var key = new Tuple<string, string>(actionName, pluginName);
         _controlActions?.Remove(key); 
     }
 

@@ -21,8 +21,8 @@ namespace Tools.ModelExchanger.Plugins.Common
     private Process _process;
 
     /// <summary>
-    /// Completes the task of the current Run; Cancel and the Exited handler lock it, so only one
-    /// of them reports the end of a run.
+    /// Completes the task of the current Run; Cancel, a following Run and the Exited handler lock
+    /// it, so only one of them reports the end of a run.
     /// </summary>
     private TaskCompletionSource<Result> _completion;
 
@@ -101,14 +101,14 @@ namespace Tools.ModelExchanger.Plugins.Common
 
     public Task<Result> Run(string executable, List<string> arguments)
     {
-      // The task completes once, either when a previous process is still running (with exit code
-      // -1), when the new process exits or when it is cancelled; continuations run apart from the
-      // completing thread, which may hold the lock.
+      // The task completes once, when the new process exits or when it is cancelled;
+      // continuations run apart from the completing thread, which may hold the lock.
       var tcs = new TaskCompletionSource<Result>(TaskCreationOptions.RunContinuationsAsynchronously);
 
-      // A still-running process is only reported as terminated here, not killed; it keeps running
-      // and is replaced below.
-      if (_process != null)
+      // A still-running process is killed and its own run reported as terminated (exit code -1),
+      // unless its exit has been reported already; it is replaced below.
+      var previous = _process;
+      if (previous != null)
       {
         var terminationResult = new Result
         {
@@ -117,15 +117,22 @@ namespace Tools.ModelExchanger.Plugins.Common
           ExitCode = -1
         };
 
-        tcs.SetResult(terminationResult);
-
-        OnProcessExit?.Invoke(this, new ExternalProcessExitEventArgs(terminationResult));
+        var previousCompletion = _completion;
+        lock (previousCompletion)
+        {
+          if (!previousCompletion.Task.IsCompleted)
+          {
+            previous.Kill();
+            previousCompletion.SetResult(terminationResult);
+            OnProcessExit?.Invoke(this, new ExternalProcessExitEventArgs(terminationResult));
+          }
+        }
       }
 
-      // Fresh builders are swapped in, so text from an earlier run never appears in this run's
-      // Output or Errors.
-      outputBuilder = new StringBuilder();
-      errorsBuilder = new StringBuilder();
+      // Fresh builders are swapped in, and the handlers below write to this run's builders only,
+      // so text from an earlier run never appears in this run's Output or Errors.
+      var output = outputBuilder = new StringBuilder();
+      var errors = errorsBuilder = new StringBuilder();
 
       _process = new Process
       {
@@ -190,7 +197,7 @@ namespace Tools.ModelExchanger.Plugins.Common
           outputBuilderSync.EnterWriteLock();
           // A null Data line is still appended as an empty line, so Output can end with an extra
           // newline.
-          outputBuilder.Append($"{e.Data}\n");
+          output.Append($"{e.Data}\n");
         }
         finally
         {
@@ -209,7 +216,7 @@ namespace Tools.ModelExchanger.Plugins.Common
           // Unlike output, empty or null error lines are dropped and raise no event.
           if (!string.IsNullOrEmpty(e.Data))
           {
-            errorsBuilder.Append($"{e.Data}\n");
+            errors.Append($"{e.Data}\n");
           }
         }
         finally

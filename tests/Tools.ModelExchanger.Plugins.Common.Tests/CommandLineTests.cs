@@ -118,6 +118,8 @@ public class CommandLineTests
         {
             Directory.CreateDirectory(Path.Combine(temp.Path, existing));
         }
+        // A file beside the input without the step part is not what a step writes.
+        temp.File("model_it.obj", "");
 
         var arguments = CommandLineHelper.CreateOutputArguments(
             Context("-i", input, "-t", "obj", "-x", "3", "-y", step.ToString()), "_it", "obj").ToList();

@@ -53,6 +53,8 @@ public class EventBusTests
         EventBus.Instance.RegisterControlAction("bus-shared", (_, _) => true, "bus-two");
 
         EventBus.Instance.UnRegisterControlAction("bus-shared", "bus-two");
+        // A name that was never registered is left alone.
+        EventBus.Instance.UnRegisterControlAction("bus-never", "bus-one");
 
         Assert.True(EventBus.Instance.DoControlAction("bus-shared", null, null, "bus-one"));
         Assert.False(EventBus.Instance.DoControlAction("bus-shared", null, null, "bus-two"));

@@ -43,7 +43,7 @@ public class ExternalProcessTests
     }
 
     [Fact]
-    public async Task Cancel_KillsTheProcessAndCompletesTheRun()
+    public async Task CancelOrANewRun_KillsTheProcessAndCompletesItsRun()
     {
         var process = new ExternalProcess();
         var exits = 0;
@@ -56,5 +56,13 @@ public class ExternalProcessTests
         Assert.Equal(-1, result.ExitCode);
         await Task.Delay(200);
         Assert.Equal(1, exits);
+
+        // A run started while the previous one is still going ends that one and reports its own.
+        var first = process.Run("sleep", new List<string> { "30" });
+        var second = await process.Run("sh", new List<string> { "-c", "\"echo second\"" }).WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal(-1, (await first.WaitAsync(TimeSpan.FromSeconds(10))).ExitCode);
+        Assert.Equal("second", second.Output.TrimEnd('\n'));
+        Assert.Equal(0, second.ExitCode);
     }
 }

@@ -14,6 +14,10 @@ public class PathProviderTests
         Assert.Equal(Path.Combine("cache", "my-plugin"), PathProvider.GetPath(PathType.Cache, "my-plugin", true));
         Assert.Equal(Path.Combine("plugins", "my-plugin", "temp"), PathProvider.GetCustomPluginPath("my-plugin", "temp", true));
         Assert.Equal("b/c.dll", PathProvider.MakeRelative("/a/b/c.dll", "/a/"));
+        // The calling assembly's folder, taken from the exe folder.
+        var calling = PathProvider.GetCallingAssemblyPath(true);
+        Assert.Equal(Path.GetDirectoryName(typeof(PathProviderTests).Assembly.Location),
+            Path.GetFullPath(Path.Combine(PathProvider.GetBasePath(), Uri.UnescapeDataString(calling))));
         // A path type that needs the plugin name is refused without it.
         Assert.Throws<ArgumentException>(() => PathProvider.GetPath(PathType.Content, true));
     }

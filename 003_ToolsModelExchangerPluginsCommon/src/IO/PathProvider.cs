@@ -61,7 +61,8 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
                 return string.Empty;
             }
 
-            using ProcessModule? process = Process.GetCurrentProcess().MainModule;
+            using Process current = Process.GetCurrentProcess();
+            using ProcessModule? process = current.MainModule;
             // Returns an empty string when the main module or its file name is not available.
             return Path.GetDirectoryName(process?.FileName) ?? "";
         }
@@ -158,11 +159,11 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
             string logsDir = Path.Combine(GetBasePath(), dir ?? LogSubDirectory);
             string process = logsDir;
 
-            // If the folder does not exist yet, the rights are checked on the exe folder, because
-            // that is where the folder would be created.
-            if (!Directory.Exists(logsDir))
+            // If the folder does not exist yet, the rights are checked on its nearest existing
+            // parent, because that is where the folder would be created.
+            while (!Directory.Exists(process) && Path.GetDirectoryName(process) is { } parent)
             {
-                process = GetBasePath();
+                process = parent;
             }
 
             // Only if both checks pass is the local folder used. Otherwise the shared application
@@ -319,10 +320,12 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
             string assemblyPath;
             if (relative)
             {
-                // Recursing with relative = false reports the assembly that calls this method, not
-                // the caller of the original call. The result is a URI-style relative path that
-                // uses '/' separators and percent-escaping.
-                assemblyPath = MakeRelative(GetCallingAssemblyPath(), GetBasePath());
+                // The calling assembly is taken here too, and the base path gets a trailing
+                // separator so its last folder is part of the base. The result is a URI-style
+                // relative path that uses '/' separators and percent-escaping.
+                assemblyPath = Path.GetDirectoryName(GetAssemblyPath(Assembly.GetCallingAssembly())) is { } callingPath
+                    ? MakeRelative(callingPath, GetBasePath() + Path.DirectorySeparatorChar)
+                    : string.Empty;
             }
             else
             {
