@@ -17,7 +17,7 @@ public static class IEnumerableExtentions
     /// </summary>
     public static T? FirstOrNullable<T>(this IEnumerable<T> e) where T : struct
     {
-        var enumerator = e.GetEnumerator();
+        using var enumerator = e.GetEnumerator();
 
         if (enumerator.MoveNext()) return enumerator.Current;
 
@@ -26,7 +26,7 @@ public static class IEnumerableExtentions
 
     public static T? FirstOrNull<T>(this IEnumerable<T> e) where T : class
     {
-        var enumerator = e.GetEnumerator();
+        using var enumerator = e.GetEnumerator();
 
         if (enumerator.MoveNext()) return enumerator.Current;
 

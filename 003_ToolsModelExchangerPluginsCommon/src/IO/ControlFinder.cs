@@ -19,8 +19,6 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
     /// </summary>
     internal static class ControlFinder
     {
-        // Needs to be limited to one thread as the XAMLReader is not threadsafe.
-        private static readonly SemaphoreSlim _signal = new(0, 1);
         /// <summary>
         /// Namespace mappings shared by every parse. The null check in GetControlInstance is not
         /// synchronized, so two callers at the same time may each create one.
@@ -85,15 +83,16 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
 
 
         /// <summary>
-        /// The semaphore starts at 0. Each load blocks until its LoadCompleted handler calls
-        /// Release, so loads finish one at a time, in step with the completion events.
+        /// Each load has its own semaphore, starting at 0, and blocks until its own LoadCompleted
+        /// handler calls Release, so another load's completion never ends this wait.
         /// </summary>
         private static async Task<UIElement> CreateElement(string xamlString)
         {
             XamlReader xr = new();
+            SemaphoreSlim signal = new(0, 1);
 
             // If the load never raises LoadCompleted, the wait below never returns.
-            xr.LoadCompleted += new System.ComponentModel.AsyncCompletedEventHandler(AsyncXamlComplete);
+            xr.LoadCompleted += (sender, e) => AsyncXamlComplete(signal);
             using MemoryStream stream = new();
 
             using StreamWriter writer = new(stream);
@@ -109,8 +108,8 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
                 // loading; the await below waits for that.
                 UIElement? element = xr.LoadAsync(stream, _context) as UIElement;
 
-                // Wait for XamlReader to finish - must not allow more than one a WPF thread at a time.
-                await _signal.WaitAsync();
+                // Wait for this XamlReader to finish.
+                await signal.WaitAsync();
                 return element;
             });
 
@@ -118,11 +117,11 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
         }
 
         /// <summary>
-        /// Adds one count to the semaphore for each completed load, up to its maximum of 1.
+        /// Adds the one count to the semaphore of the load that completed.
         /// </summary>
-        private static void AsyncXamlComplete(object sender, AsyncCompletedEventArgs e)
+        private static void AsyncXamlComplete(SemaphoreSlim signal)
         {
-            _signal.Release();
+            signal.Release();
         }
     }
 }

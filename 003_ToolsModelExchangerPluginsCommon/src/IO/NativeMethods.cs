@@ -41,9 +41,8 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
             // Stays -1 when this process is not found; no process has id -1, so the second pass
             // then finds nothing and the method returns null.
             int parentPID = -1;
-            // The snapshot handle is never passed to CloseHandle here. If the snapshot call fails,
-            // the Process32 calls get an invalid handle, return false, and the method returns
-            // null.
+            // The snapshot handle is closed before each return. If the snapshot call fails, the
+            // Process32 calls get an invalid handle, return false, and the method returns null.
             IntPtr handle = CreateToolhelp32Snapshot(TH32CS_SNAPPROCESS, 0);
 
             // Process32First rejects the structure unless dwSize holds its exact marshalled size,
@@ -80,12 +79,14 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
                     {
                         // szExeFile holds at most 260 characters, as set by SizeConst on
                         // PROCESSENTRY32.
+                        CloseHandle(handle);
                         return processInfo.szExeFile;
                     }
                 }
             }
             // Also returned when the parent has already exited, since it is then missing from the
             // snapshot.
+            CloseHandle(handle);
             return null;
         }
 

@@ -98,8 +98,8 @@ namespace Tools.ModelExchanger.Plugins.Common.UI
                 // can fire do not start overlapping reloads; the finally block always turns it
                 // back on, even when the reload throws.
                 _fileWatcher.EnableRaisingEvents = false;
-                // A failed load still replaces PluginDetails with an empty PluginInfo, so the
-                // current tab loses its definition until a valid file is saved.
+                // A failed load leaves PluginDetails as it was, so the current tab keeps its
+                // definition until a valid file is saved.
                 if (LoadJsonFile(e.FullPath))
                 {
                     if (PluginDetails.UIRoot != null)
@@ -134,12 +134,13 @@ namespace Tools.ModelExchanger.Plugins.Common.UI
         {
             // A null result from the loader becomes an empty PluginInfo, so PluginDetails is never
             // null after a load.
-            PluginDetails = PluginInfo.LoadPluginInfo(jsonPath) ?? new PluginInfo();
+            var pluginDetails = PluginInfo.LoadPluginInfo(jsonPath) ?? new PluginInfo();
 
-            // A definition without a Name counts as a failed load; the plugin's Name and
-            // DisplayName are left as they were.
-            if (!string.IsNullOrWhiteSpace(PluginDetails.Name))
+            // A definition without a Name counts as a failed load; PluginDetails and the plugin's
+            // Name and DisplayName are left as they were.
+            if (!string.IsNullOrWhiteSpace(pluginDetails.Name))
             {
+                PluginDetails = pluginDetails;
                 Plugin.Name = PluginDetails.Name;
                 // DisplayName falls back to Name when the file gives none.
                 Plugin.DisplayName = !PluginDetails.DisplayName.IsNullOrWhiteSpace()
@@ -516,7 +517,7 @@ namespace Tools.ModelExchanger.Plugins.Common.UI
                             foreach (var child in element.Elements)
                             {
                                 await ControlFinder.GetControlInstance(child);
-                                Application.Current.Dispatcher.Invoke(() => { panel.Children.Add(child.Control); });
+                                Application.Current.Dispatcher.Invoke(() => { if (child.Control != null) panel.Children.Add(child.Control); });
                             }
                         }
                         catch (InvalidOperationException e)
