@@ -434,8 +434,12 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 			// A new checksum object is created when none is given. It compares the source file
 			// against a ".checksum" file stored beside the cached dll. This method disposes a
 			// checksum object it creates.
-			using var created = checksum is null ? new FileChecksum(sourceFileName: this.CsFileName, checksumFileName: System.IO.Path.ChangeExtension(this.DllFileName, ".checksum")) : null;
-			return !(checksum ?? created!).CheckSum();
+			if (checksum is null)
+			{
+				using var created = new FileChecksum(sourceFileName: this.CsFileName, checksumFileName: System.IO.Path.ChangeExtension(this.DllFileName, ".checksum"));
+				return !created.CheckSum();
+			}
+			return !checksum.CheckSum();
 		}
 
 		/// <summary>
