@@ -232,7 +232,18 @@ namespace Tools.ModelExchanger.Plugins.Common
       // Asynchronous reading must begin after Start; until then the redirected streams are not
       // read. Exit is watched for only once reading has begun, so a process that ends at once is
       // still read to its end (a process already gone raises Exited as soon as it is watched).
-      _process.Start();
+      try
+      {
+        _process.Start();
+      }
+      catch
+      {
+        // A process that could not start is dropped, so the next Run or Cancel finds this
+        // instance idle.
+        _process.Dispose();
+        _process = null;
+        throw;
+      }
       _process.BeginOutputReadLine();
       _process.BeginErrorReadLine();
       _process.EnableRaisingEvents = true;

@@ -65,4 +65,16 @@ public class ExternalProcessTests
         Assert.Equal("second", second.Output.TrimEnd('\n'));
         Assert.Equal(0, second.ExitCode);
     }
+
+    [Fact]
+    public async Task Run_AfterAFailedStart_StartsItsOwnProcess()
+    {
+        var process = new ExternalProcess();
+        await Assert.ThrowsAsync<System.ComponentModel.Win32Exception>(() => process.Run("no-such-program", new List<string>()));
+
+        var result = await process.Run("echo", new List<string> { "after" }).WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal("after", result.Output.TrimEnd('\n'));
+        Assert.Equal(0, result.ExitCode);
+    }
 }
