@@ -1,4 +1,4 @@
-// Example for 001_Assimp: prints the classes of a config file with their values, then the levels
+// Example for Assimp: prints the classes of a config file with their values, then the levels
 // of a P3D model with their kinds.
 // Usage: dotnet run --project examples/AssimpExample -- <config file> <p3d file>
 using System.Globalization;

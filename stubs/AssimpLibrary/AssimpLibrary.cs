@@ -1,5 +1,5 @@
 // Stand-in for the native model library's P3D calls (Assimp.Unmanaged.AssimpLibrary), which cannot
-// be had: only the members that 001's P3D classes call, over MLOD files read and written by Mlod.
+// be had: only the members that Assimp's P3D classes call, over MLOD files read and written by Mlod.
 // Handles are GCHandles of the loaded objects (0 means none); points, UV sets and animation frames
 // come back as raw pointers to pinned floats (x, y, z; u, v per vertex; time, then x, y, z per
 // point). Every handle and pointer of a model stays valid until P3D_Model_Release.

@@ -1,5 +1,5 @@
 // Stand-in for the native config parser that Assimp.ConfigParser imports as
-// ConfigParser-v142-mt.dll (built here by 001_Assimp/Assimp.csproj with g++ as
+// ConfigParser-v142-mt.dll (built here by Assimp/Assimp.csproj with g++ as
 // libConfigParser-v142-mt.dll.so). It holds a tree of classes, values and arrays, reads and writes
 // it as config text and exports the functions its callers use. The maker's binary *.cache format
 // is not known here: ReadCacheFile reads a *.cache file that holds config text.

@@ -5,7 +5,7 @@ using Xunit;
 namespace Tools.TORDENEX.Tests;
 
 /// <summary>
-/// Config text read and written through 001 and the native config parser stand-in, in a temp
+/// Config text read and written through Assimp and the native config parser stand-in, in a temp
 /// folder removed when disposed.
 /// </summary>
 public sealed class ConfigText : IDisposable
