@@ -804,8 +804,7 @@ namespace Assimp
             entries.Add(child);
             entries.AddRange(grandchildren);
 
-            var blenderEntry = entry.FindEntry(root);
-            var e = blenderEntry;
+            var e = entry.FindEntry(root);
             if (e != ConfigParsing.Entry.Zero)
             {
                 foreach (var g in entries)

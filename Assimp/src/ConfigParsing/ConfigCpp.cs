@@ -301,12 +301,9 @@ namespace Assimp.ConfigParsing
             _entry = ConfigParser.Create();
             ConfigParser.CreateEvaluator(_entry);
 
-            // The last of the file names found
-            string finfo = Path.GetPathRoot(cwd);
-
             // Begin to search for a `model.cfg` in the available directory
             // If `filepath` is /mnt/c/testdir/ - Assume this doesn't have a model.cfg, the parent could have one so we continue
-            finfo = Path.Combine(cwd, "model.cfg");
+            string finfo = Path.Combine(cwd, "model.cfg");
 
             // The model.cfg beside the file is merged first; the walk below reaches the same
             // directory again last, so that file is merged twice and wins over its parents.

@@ -361,8 +361,7 @@ namespace Assimp.ConfigParsing
         public Entry AddArray(string text)
         {
             // Create a new array node
-            var entry = ConfigParser.AddArray(_underlyingIntPtr, text);
-            return entry;
+            return ConfigParser.AddArray(_underlyingIntPtr, text);
         }
 
         /// <summary>
