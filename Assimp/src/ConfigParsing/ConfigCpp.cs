@@ -303,14 +303,14 @@ namespace Assimp.ConfigParsing
 
             // Begin to search for a `model.cfg` in the available directory
             // If `filepath` is /mnt/c/testdir/ - Assume this doesn't have a model.cfg, the parent could have one so we continue
-            string finfo = Path.Combine(cwd, "model.cfg");
+            string modelCfg = Path.Combine(cwd, "model.cfg");
 
             // The model.cfg beside the file is merged first; the walk below reaches the same
             // directory again last, so that file is merged twice and wins over its parents.
-            if (File.Exists(finfo))
+            if (File.Exists(modelCfg))
             {
                 var entry_mcfg = ConfigParser.Create();
-                ConfigParser.Parse(entry_mcfg, finfo);
+                ConfigParser.Parse(entry_mcfg, modelCfg);
                 ConfigParser.Update(_entry, entry_mcfg);
             }
 
