@@ -63,7 +63,7 @@ namespace Tools.TORDENEX
         {
             get
             {
-                return (object)GetValue(UserContentProperty);
+                return GetValue(UserContentProperty);
             }
             set
             {

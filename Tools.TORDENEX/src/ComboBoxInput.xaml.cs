@@ -94,7 +94,7 @@ namespace Tools.TORDENEX
 		/// </summary>
 		public dynamic? SettingValue
 		{
-			get { return (dynamic)SelectionText; }
+			get { return SelectionText; }
 			set
 			{
 				SetSelection(value);

@@ -100,7 +100,7 @@ public partial class ConfigTreeView : INotifyPropertyChanged
             return;
         if (e.OriginalSource is TreeViewItem treeItem)
         {
-            if (((HeaderedItemsControl) treeItem).Header is ConfigTreeViewItem item)
+            if (treeItem.Header is ConfigTreeViewItem item)
             {
                 // Items whose path is "<unknown>" never become selected and raise no
                 // SelectedItemChanged.
@@ -116,7 +116,7 @@ public partial class ConfigTreeView : INotifyPropertyChanged
             }
             else
             {
-                object header = ((HeaderedItemsControl)treeItem).Header;
+                object header = treeItem.Header;
                 if (header is SubClass subClass)
                 {
                     // Deferred through the dispatcher so the jump runs after the current selection

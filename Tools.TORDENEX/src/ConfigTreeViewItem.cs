@@ -32,9 +32,9 @@ public class ConfigTreeViewItem : INotifyPropertyChanged, ICloneable
     /// All three handles start at zero. Clone copies them as they are, so clones refer to the same
     /// entries as the original.
     /// </summary>
-    public Entry configPointer = (Entry)nint.Zero;
-    public Entry rootConfigPointer = (Entry)nint.Zero;
-    public Entry baseConfigPointer = (Entry)nint.Zero;
+    public Entry configPointer = Entry.Zero;
+    public Entry rootConfigPointer = Entry.Zero;
+    public Entry baseConfigPointer = Entry.Zero;
 
     public int ID { get; set; }
 

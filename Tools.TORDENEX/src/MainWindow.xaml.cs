@@ -592,7 +592,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 break;
             case varType.Array:
                 var arrayTypes = new List<varType>();
-                var arrayItems = ConfigParser.ParseArrayWithItemTypes((nint)variablePointer, arrayTypes);
+                var arrayItems = ConfigParser.ParseArrayWithItemTypes(variablePointer, arrayTypes);
                 // Arrays show as "{a,b,c}". arrayTypes is filled with the item types in the same
                 // order. A value starting with "{" makes Grid_OnBeginningEdit open the array
                 // editor.
@@ -1436,7 +1436,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         ExtendedChangedVariables.Add(new ExtendedChangedVariable
                         {
                             variableName = variableValue.Name, variableValue = variableValue.Value,
-                            changedClass = selected, classPath = selected.Path, level = dataEdited.Level.ToString()
+                            changedClass = selected, classPath = selected.Path, level = dataEdited.Level
                         });
                     }
                     else
