@@ -71,7 +71,7 @@ namespace Tools.TORDENEX
 						path += " >> \"" + breadCrumbs[idx].Text + "\"";
 					}
 					Clipboard.SetText(path);
-					string clip = Clipboard.GetText();
+					Clipboard.GetText();
 				}
 			}
 		}

@@ -153,8 +153,6 @@ public partial class ConfigTreeView : INotifyPropertyChanged
         {
             if (newFilter.Length < 1)
             {
-                _ = TreeViewControl.SelectedItem;
-
                 // An empty filter matches every node; the second argument is false here and true
                 // for a real filter.
                 UIHelpers.GetMainWindow(this)?.ApplyFilter(node => true, false);

@@ -65,8 +65,7 @@ public partial class EditingWindow: INotifyPropertyChanged
             var classEditorRow = mainWindow.ClassEditor.SelectedItem as ClassEditorRow;
             if (classEditorRow != null)
             {
-                var bracketValue = CombineValues();
-                classEditorRow.ToEdit = bracketValue;
+                classEditorRow.ToEdit = CombineValues();
                 mainWindow.ClassEditor.CancelEdit();
             }
         }

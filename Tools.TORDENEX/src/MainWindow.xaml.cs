@@ -2544,8 +2544,7 @@ private async void HistoryBack()
         if (HistoryIndex > 0)
         {
             var newIndex = HistoryIndex - 1;
-            var tviPath = "";
-            tviPath = await GetBrowsingHistoryPath(newIndex);
+            var tviPath = await GetBrowsingHistoryPath(newIndex);
 
             cancelToken.ThrowIfCancellationRequested();
 
@@ -2583,8 +2582,7 @@ private async void HistoryForward()
         if (HistoryIndex < BrowsingHistory.Count - 1)
         {
             var newIndex = HistoryIndex + 1;
-            var tviPath = "";
-            tviPath = await GetBrowsingHistoryPath(newIndex);
+            var tviPath = await GetBrowsingHistoryPath(newIndex);
 
             cancelToken.ThrowIfCancellationRequested();
 

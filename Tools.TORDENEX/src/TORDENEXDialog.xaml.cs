@@ -54,10 +54,9 @@ public partial class TORDENEXDialog : INotifyPropertyChanged
 
         for (int i = 0; i < buttons.Length; i++)
         {
-            var sbText = buttons[i];
             var button = new Button
             {
-                Content = sbText, 
+                Content = buttons[i],
                 MinWidth = 80, 
                 Width = double.NaN
             };
