@@ -153,11 +153,11 @@ public partial class HierarchyDataGrid
     private void OnLoadingRowDetails(object? sender, DataGridRowDetailsEventArgs e)
     {
             if (e.DetailsElement is HierarchyDataGrid childDataGrid
-                && e.Row.Item is EditingRow employee && employee.Value != null)
+                && e.Row.Item is EditingRow editingRow && editingRow.Value != null)
             {
                 // Nested rows are split with their outer braces removed, the same rule the editing
                 // window applies to the full value; spaces around the braces are dropped first.
-                var nestedValue = employee.Value.Trim();
+                var nestedValue = editingRow.Value.Trim();
                 childDataGrid.SplitArrayValues(nestedValue.Substring(1, nestedValue.Length - 2));
             }    
     }

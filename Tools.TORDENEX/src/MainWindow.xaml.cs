@@ -1418,13 +1418,13 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
                     dataEdited.Value = variableValue.Value;
                     dataEdited.Edited = true;
-                    var classVarNewIndex = selected.ClassVariables.IndexOf(oldValue);
+                    var rowIndex = selected.ClassVariables.IndexOf(oldValue);
                     // A value set on this class now belongs to it, so the row moves to level 0 at
                     // the top.
                     if (dataEdited.Level != "0")
                     {
                         dataEdited.Level = "0";
-                        selected.ClassVariables.Move(classVarNewIndex, 0);
+                        selected.ClassVariables.Move(rowIndex, 0);
                     }
 
                     // There is one entry per variable name and class path. Repeated edits update
@@ -2465,11 +2465,11 @@ public void AddNewClassValue(ClassEditorRow newValue)
         {
             rowEntry.Value = newValue.Value;
             rowEntry.Edited = true;
-            var classVarNewIndex = selected.ClassVariables.IndexOf(rowEntry);
+            var rowIndex = selected.ClassVariables.IndexOf(rowEntry);
             if (rowEntry.Level != "0")
             {
                 rowEntry.Level = "0";
-                selected.ClassVariables.Move(classVarNewIndex, 0);
+                selected.ClassVariables.Move(rowIndex, 0);
             }
         }
 
@@ -2779,10 +2779,10 @@ private ObservableCollectionEx<ConfigTreeViewItem> CreateTree(Entry configPointe
             };
             childConfigTreeViewItem.MasterCTVI = childConfigTreeViewItem;
             childItems.Add(childConfigTreeViewItem);
-            var hasBase = subRoot.FindBase();
+            var basePointer = subRoot.FindBase();
             var classItems = CreateTree(subRoot, childConfigTreeViewItem);
             childConfigTreeViewItem.Items.AddRange(classItems);
-            var subClassesAssociated = GatherSubClasses(hasBase, classItems);
+            var subClassesAssociated = GatherSubClasses(basePointer, classItems);
             childConfigTreeViewItem.SubClasses.AddRange(subClassesAssociated);
         }
     }
@@ -2849,11 +2849,11 @@ private void UpdateClassVariable(ConfigTreeViewItem ctvi, string[] fields)
                 { Name = fields[2], Value = fields[3], OriginalValue = classEditorItem.Value };
             classEditorItem.Value = fields[3];
             classEditorItem.Edited = true;
-            var classVarNewIndex = ctvi.ClassVariables.IndexOf(classEditorItem);
+            var rowIndex = ctvi.ClassVariables.IndexOf(classEditorItem);
             if (classEditorItem.Level != "0")
             {
                 classEditorItem.Level = "0";
-                ctvi.ClassVariables.Move(classVarNewIndex, 0);
+                ctvi.ClassVariables.Move(rowIndex, 0);
             }
         }
 
