@@ -60,11 +60,11 @@ namespace Tools.TORDENEX
 		/// </summary>
 		private void CreatePathForCopying(ListView lv)
 		{
-			if (lv.SelectedItem is BreadCrumb bB)
+			if (lv.SelectedItem is BreadCrumb selectedCrumb)
 			{
 				if (lv.ItemsSource is ObservableCollection<BreadCrumb> breadCrumbs)
 				{
-					int foundItemIndex = breadCrumbs.IndexOf(bB);
+					int foundItemIndex = breadCrumbs.IndexOf(selectedCrumb);
 					string path = "configFile";
 					for (int idx = 1; idx <= foundItemIndex; idx++)
 					{

@@ -1913,9 +1913,9 @@ private async void UpdateRowFromDocs(ClassEditorRow row)
     var tvi = ConfigTreeViewControl.TreeViewControl.SelectedItem as ConfigTreeViewItem;
     try
     {
-        var temp = await GetRowInfo(tvi, row);
+        var rowInfo = await GetRowInfo(tvi, row);
         cancelToken.ThrowIfCancellationRequested();
-        ParameterInfo = temp;
+        ParameterInfo = rowInfo;
     }
     catch (OperationCanceledException e)
     {
@@ -2678,14 +2678,14 @@ private void DataGrid_OnKeyUp(object sender, KeyEventArgs e)
 {
     if (e.Key == Key.C && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
     {
-        var dg = e.OriginalSource as DataGridCell;
-        if (dg != null)
+        var cell = e.OriginalSource as DataGridCell;
+        if (cell != null)
         {
-            var db = dg.Content as TextBlock;
-            if (db != null)
+            var textBlock = cell.Content as TextBlock;
+            if (textBlock != null)
             {
                 // Copy to clipboard
-                Clipboard.SetText(db.Text);
+                Clipboard.SetText(textBlock.Text);
                 Clipboard.GetText();
             }
         }

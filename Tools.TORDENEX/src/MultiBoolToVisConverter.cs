@@ -28,8 +28,8 @@ public class MultiBoolToVisConverter : IMultiValueConverter
 
         // All() on an empty array is true, so a binding with no values gives Visible.
         var result = vis.All(x => x);
-        var val2 = _converter.Convert(result, targetType, parameter, culture) as Visibility?;
-        return val2 != null ? val2 : Visibility.Collapsed;
+        var visibility = _converter.Convert(result, targetType, parameter, culture) as Visibility?;
+        return visibility != null ? visibility : Visibility.Collapsed;
     }
 
     public object[] ConvertBack(object value,
