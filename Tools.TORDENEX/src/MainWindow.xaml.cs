@@ -592,7 +592,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 break;
             case varType.Array:
                 var arrayTypes = new List<varType>();
-                var arrayItems = ConfigParser.ParseArrayWithItemTypes((nint)variablePointer, arrayTypes);
+                var arrayItems = ConfigParser.ParseArrayWithItemTypes(variablePointer, arrayTypes);
                 // Arrays show as "{a,b,c}". arrayTypes is filled with the item types in the same
                 // order. A value starting with "{" makes Grid_OnBeginningEdit open the array
                 // editor.
@@ -1418,13 +1418,13 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
                     dataEdited.Value = variableValue.Value;
                     dataEdited.Edited = true;
-                    var classVarNewIndex = selected.ClassVariables.IndexOf(oldValue);
+                    var rowIndex = selected.ClassVariables.IndexOf(oldValue);
                     // A value set on this class now belongs to it, so the row moves to level 0 at
                     // the top.
                     if (dataEdited.Level != "0")
                     {
                         dataEdited.Level = "0";
-                        selected.ClassVariables.Move(classVarNewIndex, 0);
+                        selected.ClassVariables.Move(rowIndex, 0);
                     }
 
                     // There is one entry per variable name and class path. Repeated edits update
@@ -1436,7 +1436,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                         ExtendedChangedVariables.Add(new ExtendedChangedVariable
                         {
                             variableName = variableValue.Name, variableValue = variableValue.Value,
-                            changedClass = selected, classPath = selected.Path, level = dataEdited.Level.ToString()
+                            changedClass = selected, classPath = selected.Path, level = dataEdited.Level
                         });
                     }
                     else
@@ -1913,9 +1913,9 @@ private async void UpdateRowFromDocs(ClassEditorRow row)
     var tvi = ConfigTreeViewControl.TreeViewControl.SelectedItem as ConfigTreeViewItem;
     try
     {
-        var temp = await GetRowInfo(tvi, row);
+        var rowInfo = await GetRowInfo(tvi, row);
         cancelToken.ThrowIfCancellationRequested();
-        ParameterInfo = temp;
+        ParameterInfo = rowInfo;
     }
     catch (OperationCanceledException e)
     {
@@ -2465,11 +2465,11 @@ public void AddNewClassValue(ClassEditorRow newValue)
         {
             rowEntry.Value = newValue.Value;
             rowEntry.Edited = true;
-            var classVarNewIndex = selected.ClassVariables.IndexOf(rowEntry);
+            var rowIndex = selected.ClassVariables.IndexOf(rowEntry);
             if (rowEntry.Level != "0")
             {
                 rowEntry.Level = "0";
-                selected.ClassVariables.Move(classVarNewIndex, 0);
+                selected.ClassVariables.Move(rowIndex, 0);
             }
         }
 
@@ -2544,8 +2544,7 @@ private async void HistoryBack()
         if (HistoryIndex > 0)
         {
             var newIndex = HistoryIndex - 1;
-            var tviPath = "";
-            tviPath = await GetBrowsingHistoryPath(newIndex);
+            var tviPath = await GetBrowsingHistoryPath(newIndex);
 
             cancelToken.ThrowIfCancellationRequested();
 
@@ -2583,8 +2582,7 @@ private async void HistoryForward()
         if (HistoryIndex < BrowsingHistory.Count - 1)
         {
             var newIndex = HistoryIndex + 1;
-            var tviPath = "";
-            tviPath = await GetBrowsingHistoryPath(newIndex);
+            var tviPath = await GetBrowsingHistoryPath(newIndex);
 
             cancelToken.ThrowIfCancellationRequested();
 
@@ -2680,14 +2678,14 @@ private void DataGrid_OnKeyUp(object sender, KeyEventArgs e)
 {
     if (e.Key == Key.C && (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
     {
-        var dg = e.OriginalSource as DataGridCell;
-        if (dg != null)
+        var cell = e.OriginalSource as DataGridCell;
+        if (cell != null)
         {
-            var db = dg.Content as TextBlock;
-            if (db != null)
+            var textBlock = cell.Content as TextBlock;
+            if (textBlock != null)
             {
                 // Copy to clipboard
-                Clipboard.SetText(db.Text);
+                Clipboard.SetText(textBlock.Text);
                 Clipboard.GetText();
             }
         }
@@ -2781,10 +2779,10 @@ private ObservableCollectionEx<ConfigTreeViewItem> CreateTree(Entry configPointe
             };
             childConfigTreeViewItem.MasterCTVI = childConfigTreeViewItem;
             childItems.Add(childConfigTreeViewItem);
-            var hasBase = subRoot.FindBase();
+            var basePointer = subRoot.FindBase();
             var classItems = CreateTree(subRoot, childConfigTreeViewItem);
             childConfigTreeViewItem.Items.AddRange(classItems);
-            var subClassesAssociated = GatherSubClasses(hasBase, classItems);
+            var subClassesAssociated = GatherSubClasses(basePointer, classItems);
             childConfigTreeViewItem.SubClasses.AddRange(subClassesAssociated);
         }
     }
@@ -2851,11 +2849,11 @@ private void UpdateClassVariable(ConfigTreeViewItem ctvi, string[] fields)
                 { Name = fields[2], Value = fields[3], OriginalValue = classEditorItem.Value };
             classEditorItem.Value = fields[3];
             classEditorItem.Edited = true;
-            var classVarNewIndex = ctvi.ClassVariables.IndexOf(classEditorItem);
+            var rowIndex = ctvi.ClassVariables.IndexOf(classEditorItem);
             if (classEditorItem.Level != "0")
             {
                 classEditorItem.Level = "0";
-                ctvi.ClassVariables.Move(classVarNewIndex, 0);
+                ctvi.ClassVariables.Move(rowIndex, 0);
             }
         }
 
