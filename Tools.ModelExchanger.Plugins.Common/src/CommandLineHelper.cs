@@ -392,15 +392,14 @@ namespace Tools.ModelExchanger.Plugins.Common
                 Log.Error(Resources.LoggerName, "Could not create output arguments. Unable to parse input path, or input file does not exist.");
                 return Enumerable.Empty<string>();
             }
-            // Despite its name, this variable holds the output base name. It defaults to the input
-            // file name without its extension.
-            var extension = Path.GetFileNameWithoutExtension(inputFile.FullName);
+            // The output base name defaults to the input file name without its extension.
+            var outputName = Path.GetFileNameWithoutExtension(inputFile.FullName);
 
             if (context.ParseResult.HasOption(CommandLineHelper.OutputFileNameOption))
             {
                 var value = context.ParseResult.GetValueForOption(CommandLineHelper.OutputFileNameOption);
                 if (value != null)
-                    extension = value;
+                    outputName = value;
             }
 
             string? outputDirectory = Path.GetDirectoryName(inputFile.FullName);
@@ -519,7 +518,7 @@ namespace Tools.ModelExchanger.Plugins.Common
 
             // The free-suffix search runs once the iteration step is appended and the output
             // folder is chosen, so it checks the very file this step writes.
-            var result = CommandLineHelper.FindNextAvailableSuffix(outputDirectory ?? string.Empty, extension, outputSuffix, outputFileExtension, forceOverwrite);
+            var result = CommandLineHelper.FindNextAvailableSuffix(outputDirectory ?? string.Empty, outputName, outputSuffix, outputFileExtension, forceOverwrite);
             if (result != null)
             {
                 outputSuffix = result;
@@ -539,12 +538,12 @@ namespace Tools.ModelExchanger.Plugins.Common
             {
                 var value = context.ParseResult.GetValueForOption(CommandLineHelper.OutputFileNameOption);
                 if (value != null)
-                    extension = value;
+                    outputName = value;
             }
 
             // The file-name option carries the complete output path, not just the root name that
             // the option's description mentions; textual FBX ("fbxa") is written as ".fbx".
-            var newPath = ConstructOutputPath(outputDirectory ?? string.Empty, extension, outputSuffix, outputFileExtension);
+            var newPath = ConstructOutputPath(outputDirectory ?? string.Empty, outputName, outputSuffix, outputFileExtension);
             commandLineArguments.Add("--" + CommandLineHelper.OutputFileNameOption.LongForm());
             commandLineArguments.Add(newPath);
 
