@@ -491,14 +491,14 @@ namespace Tools.ModelExchanger.Plugins.Common
                         }
                         else
                         {
-                            var newIndex = FindMaxFolderIndex(new DirectoryInfo(outputDirectory));
-                            if (newIndex == 0)
+                            var maxIndex = FindMaxFolderIndex(new DirectoryInfo(outputDirectory));
+                            if (maxIndex == 0)
                             {
                                 outputDirectory += "_1";
                             }
                             else
                             {
-                                outputDirectory += $"_{newIndex + 1}";
+                                outputDirectory += $"_{maxIndex + 1}";
                             }
                             Directory.CreateDirectory(outputDirectory);
                         }
@@ -507,10 +507,10 @@ namespace Tools.ModelExchanger.Plugins.Common
                     {
                         // Later steps reuse the newest run folder created by step 1. If none
                         // carries an index, the bare "<name>_s" folder is used.
-                        var complete_output = FindMaxFolderIndex(new DirectoryInfo(outputDirectory));
-                        if (complete_output > 0)
+                        var maxIndex = FindMaxFolderIndex(new DirectoryInfo(outputDirectory));
+                        if (maxIndex > 0)
                         {
-                            outputDirectory += $"_{complete_output}";
+                            outputDirectory += $"_{maxIndex}";
                         }
                     }
                 }
@@ -558,10 +558,10 @@ namespace Tools.ModelExchanger.Plugins.Common
             var arg = argument.TrimStart('-');
             arg = arg.TrimStart(OptionExtensionMethods._paramAbbreviations);
 
-            var shortFrom = option.ShortForm();
+            var shortForm = option.ShortForm();
             var longForm = option.LongForm();
 
-            if (arg == shortFrom || arg == longForm)
+            if (arg == shortForm || arg == longForm)
             {
                 return true;
             }
@@ -651,12 +651,12 @@ namespace Tools.ModelExchanger.Plugins.Common
                 string? errorMessage = null;
                 // Unlike the other validators, this one only checks arguments, not options.
                 // Non-string values pass.
-                if (symbolResult.Symbol is Argument option)
+                if (symbolResult.Symbol is Argument argument)
                 {
-                    var text = symbolResult.GetValueForArgument(option) as string;
+                    var text = symbolResult.GetValueForArgument(argument) as string;
                     if (text is not null && !pattern.IsMatch(text))
                     {
-                        errorMessage = $"The value for argument {option.Name} does not match regular expression constraint \"{pattern}\".";
+                        errorMessage = $"The value for argument {argument.Name} does not match regular expression constraint \"{pattern}\".";
                         Log.Error(Resources.LoggerName, errorMessage);
                     }
                 }
