@@ -185,10 +185,8 @@ namespace Tools.ModelExchanger.Plugins.Common.Extensions
 
 		private static int GetConsoleWidth()
 		{
-			const int stdOutputHandle = -11;
-
 			// gets the system "standard output" device.
-			var hOut = NativeMethods.GetStdHandle(stdOutputHandle);
+			var hOut = NativeMethods.GetStdHandle(NativeMethods.STD_OUTPUT_HANDLE);
 
 			// When output is redirected or no console is attached, a width of 120 is used.
 			if (hOut == NativeMethods.INVALID_HANDLE_VALUE)

@@ -556,7 +556,7 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
             }
 
             // This limit is the same as MAX_PATH; 259 characters is the longest path accepted.
-            return path.Length < 260; // Longer paths are currently not supported by the OS
+            return path.Length < NativeMethods.MAX_PATH; // Longer paths are currently not supported by the OS
         }
 
         /// <summary>
