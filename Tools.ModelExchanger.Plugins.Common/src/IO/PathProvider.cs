@@ -62,9 +62,9 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
             }
 
             using Process current = Process.GetCurrentProcess();
-            using ProcessModule? process = current.MainModule;
+            using ProcessModule? mainModule = current.MainModule;
             // Returns an empty string when the main module or its file name is not available.
-            return Path.GetDirectoryName(process?.FileName) ?? "";
+            return Path.GetDirectoryName(mainModule?.FileName) ?? "";
         }
         #endregion Base Path
 
@@ -76,10 +76,10 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
         /// <returns>exe path</returns>
         public static string GetExeFile(bool relative = false)
         {
-            using ProcessModule? process = Process.GetCurrentProcess().MainModule;
+            using ProcessModule? mainModule = Process.GetCurrentProcess().MainModule;
             // For a relative result, only the file name is returned, because the exe folder is the
             // reference point.
-            return relative ? Path.GetFileName(process?.FileName) ?? "" : process?.FileName ?? "";
+            return relative ? Path.GetFileName(mainModule?.FileName) ?? "" : mainModule?.FileName ?? "";
         }
         #endregion GetExePath
 
@@ -100,26 +100,26 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
                 typeof(SecurityIdentifier));
 
             WindowsIdentity? identity = WindowsIdentity.GetCurrent();
-            foreach (FileSystemAccessRule? iar in accessRules)
+            foreach (FileSystemAccessRule? rule in accessRules)
             {
-                if (iar == null || identity.Groups == null)
+                if (rule == null || identity.Groups == null)
                 {
                     continue;
                 }
 
-                if (!identity.Groups.Contains(iar.IdentityReference))
+                if (!identity.Groups.Contains(rule.IdentityReference))
                 {
                     continue;
                 }
 
                 // All requested bits must be present. For example, asking for
                 // AppendData|CreateFiles needs a rule that grants both.
-                if ((permission & iar.FileSystemRights) != permission)
+                if ((permission & rule.FileSystemRights) != permission)
                 {
                     continue;
                 }
 
-                if (iar.AccessControlType != AccessControlType.Allow)
+                if (rule.AccessControlType != AccessControlType.Allow)
                 {
                     continue;
                 }
@@ -157,20 +157,20 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
             // If the setting holds an absolute path, Path.Combine returns it unchanged and the
             // base path is ignored.
             string logsDir = Path.Combine(GetBasePath(), dir ?? LogSubDirectory);
-            string process = logsDir;
+            string checkedDir = logsDir;
 
             // If the folder does not exist yet, the rights are checked on its nearest existing
             // parent, because that is where the folder would be created.
-            while (!Directory.Exists(process) && Path.GetDirectoryName(process) is { } parent)
+            while (!Directory.Exists(checkedDir) && Path.GetDirectoryName(checkedDir) is { } parent)
             {
-                process = parent;
+                checkedDir = parent;
             }
 
             // Only if both checks pass is the local folder used. Otherwise the shared application
             // data folder is used, which keeps logs working when installed under a protected
             // folder such as Program Files.
-            if (DirectoryHasPermission(process, FileSystemRights.AppendData) &&
-                DirectoryHasPermission(process, FileSystemRights.CreateFiles))
+            if (DirectoryHasPermission(checkedDir, FileSystemRights.AppendData) &&
+                DirectoryHasPermission(checkedDir, FileSystemRights.CreateFiles))
             {
                 return logsDir;
             }
@@ -277,15 +277,15 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
             // Uses the same fallback rules as GetLogsPath, but the folder name is fixed and not
             // read from settings.
             string cacheDir = Path.Combine(GetBasePath(), CacheSubDirectory);
-            string process = cacheDir;
+            string checkedDir = cacheDir;
 
             if (!Directory.Exists(cacheDir))
             {
-                process = GetBasePath();
+                checkedDir = GetBasePath();
             }
 
-            if (DirectoryHasPermission(process, FileSystemRights.AppendData) &&
-                DirectoryHasPermission(process, FileSystemRights.CreateFiles))
+            if (DirectoryHasPermission(checkedDir, FileSystemRights.AppendData) &&
+                DirectoryHasPermission(checkedDir, FileSystemRights.CreateFiles))
             {
                 return cacheDir;
             }
@@ -645,10 +645,10 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
                     .GetAccessRules(true, true, typeof(SecurityIdentifier));
 
                 WindowsIdentity? identity = WindowsIdentity.GetCurrent();
-                foreach (FileSystemAccessRule? iar in accessRules)
+                foreach (FileSystemAccessRule? rule in accessRules)
                 {
-                    if (iar is not null && identity.Groups is not null && identity.Groups.Contains(iar.IdentityReference) &&
-                        (rights & iar?.FileSystemRights) == rights && iar.AccessControlType == AccessControlType.Allow)
+                    if (rule is not null && identity.Groups is not null && identity.Groups.Contains(rule.IdentityReference) &&
+                        (rights & rule?.FileSystemRights) == rights && rule.AccessControlType == AccessControlType.Allow)
                     {
                         return true;
                     }
