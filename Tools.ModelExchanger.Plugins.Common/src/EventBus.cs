@@ -18,7 +18,7 @@ public class EventBus
 
     private readonly Dictionary<Tuple<string, string>, ControlActionDelegate>? _controlActions = new();
     private readonly Dictionary<string, PluginActionDelegate>? _pluginActions = new();
-    private readonly HashSet<string>? _eventDict = new();
+    private readonly HashSet<string>? _eventNames = new();
 
 
     private EventBus()
@@ -62,7 +62,7 @@ public class EventBus
     public void AddEventHandler(string name)
     {
         Log.Debug(Properties.Resources.LoggerName, "Adding event handler "+name+".");
-        _eventDict?.Add(name);
+        _eventNames?.Add(name);
     }
 
     public void SubscribeEvents(SettingElement element)
@@ -98,8 +98,8 @@ public class EventBus
     public bool DoPluginAction(string? actionName, string? pluginName, Parameters? parameters)
     {
         Log.Debug(Properties.Resources.LoggerName, $"Doing plugin action {actionName} for plugin {pluginName}.");
-        var cname = pluginName + "||" + actionName;
-        var cname2 = "Model Exchanger||" + actionName;
+        var pluginKey = pluginName + "||" + actionName;
+        var hostKey = "Model Exchanger||" + actionName;
         var result = false;
         // This loop only hits keys splitting into three or more parts, i.e. names that themselves
         // contain "||"; for "P||a||x" it compares P and x.
@@ -115,14 +115,14 @@ public class EventBus
 
         // Actions registered under the host name run for every plugin, then the plugin's own
         // action; results are OR-ed, so one success yields true.
-        if (_pluginActions.ContainsKey(cname2))
+        if (_pluginActions.ContainsKey(hostKey))
         {
-            var pluginAction = _pluginActions[cname2];
+            var pluginAction = _pluginActions[hostKey];
             if (pluginAction != null) result |= pluginAction.Invoke(pluginName, parameters);
         }
-        if (_pluginActions.ContainsKey(cname))
+        if (_pluginActions.ContainsKey(pluginKey))
         {
-            var pluginAction = _pluginActions[cname];
+            var pluginAction = _pluginActions[pluginKey];
             if (pluginAction != null) result |= pluginAction.Invoke(pluginName, parameters);
         }
         return result;
