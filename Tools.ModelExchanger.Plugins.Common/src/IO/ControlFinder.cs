@@ -88,11 +88,11 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
         /// </summary>
         private static async Task<UIElement> CreateElement(string xamlString)
         {
-            XamlReader xr = new();
+            XamlReader reader = new();
             SemaphoreSlim signal = new(0, 1);
 
             // If the load never raises LoadCompleted, the wait below never returns.
-            xr.LoadCompleted += (sender, e) => AsyncXamlComplete(signal);
+            reader.LoadCompleted += (sender, e) => AsyncXamlComplete(signal);
             using MemoryStream stream = new();
 
             using StreamWriter writer = new(stream);
@@ -102,18 +102,16 @@ namespace Tools.ModelExchanger.Plugins.Common.IO
             stream.Position = 0;
 
             // use dispatcher to be sure it runs within the STATE of the UI.
-            UIElement? el = await Application.Current.Dispatcher.Invoke(async () =>
+            return await Application.Current.Dispatcher.Invoke(async () =>
             {
                 // LoadAsync returns the root element right away, before its content has finished
                 // loading; the await below waits for that.
-                UIElement? element = xr.LoadAsync(stream, _context) as UIElement;
+                UIElement? element = reader.LoadAsync(stream, _context) as UIElement;
 
                 // Wait for this XamlReader to finish.
                 await signal.WaitAsync();
                 return element;
             });
-
-            return el;
         }
 
         /// <summary>
