@@ -7,8 +7,7 @@ public static class IEnumerableExtentions
     /// </summary>
     public static IEnumerable<T> AddRange<T>(this IEnumerable<T> source, IEnumerable<T> toAdd)
     {
-        source = source.Concat(toAdd);
-        return source;
+        return source.Concat(toAdd);
     }
 
     /// <summary>
