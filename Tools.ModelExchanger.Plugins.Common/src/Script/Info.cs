@@ -698,7 +698,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 			// The retry loop forces full collections and waits for finalizers until the context is
 			// collected or the retries run out; with the defaults, 333 retries at 66 ms each wait
 			// about 22 seconds at most. The returned count is the number of passes taken.
-			int i = await Task.Run(async () =>
+			int passes = await Task.Run(async () =>
 			{
 				int current = 0;
 				while (LoadContextWeakReference.IsAlive && current < retries)
@@ -723,7 +723,7 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 				return false;
 			}
 
-			Log.Debug(LogName, string.Format(CultureInfo.InvariantCulture, Tools.ModelExchanger.Plugins.Common.Properties.Resources.UnloadCompletedXofY, i, retries));
+			Log.Debug(LogName, string.Format(CultureInfo.InvariantCulture, Tools.ModelExchanger.Plugins.Common.Properties.Resources.UnloadCompletedXofY, passes, retries));
 
 			return true;
 		}
@@ -790,25 +790,25 @@ namespace Tools.ModelExchanger.Plugins.Common.Script
 
 			// Each event is replaced with an empty handler rather than set to null, so subscribers
 			// are dropped while the events stay non-null.
-			this.OnCompileEvent = (rhs, lhs) => { };
-			this.OnCompileStarted = (rhs, lhs) => { };
-			this.OnCompileFailed = (rhs, lhs) => { };
-			this.OnCompileSucceeded = (rhs, lhs) => { };
+			this.OnCompileEvent = (sender, e) => { };
+			this.OnCompileStarted = (sender, e) => { };
+			this.OnCompileFailed = (sender, e) => { };
+			this.OnCompileSucceeded = (sender, e) => { };
 
-			this.OnLoadEvent = (rhs, lhs) => { };
-			this.OnLoadStarted = (rhs, lhs) => { };
-			this.OnLoadFailed = (rhs, lhs) => { };
-			this.OnLoadSucceeded = (rhs, lhs) => { };
+			this.OnLoadEvent = (sender, e) => { };
+			this.OnLoadStarted = (sender, e) => { };
+			this.OnLoadFailed = (sender, e) => { };
+			this.OnLoadSucceeded = (sender, e) => { };
 
-			this.OnInstantiateEvent = (rhs, lhs) => { };
-			this.OnInstantiateStarted = (rhs, lhs) => { };
-			this.OnInstantiateFailed = (rhs, lhs) => { };
-			this.OnInstantiateSucceeded = (rhs, lhs) => { };
+			this.OnInstantiateEvent = (sender, e) => { };
+			this.OnInstantiateStarted = (sender, e) => { };
+			this.OnInstantiateFailed = (sender, e) => { };
+			this.OnInstantiateSucceeded = (sender, e) => { };
 
-			this.OnUnloadEvent = (rhs, lhs) => { };
-			this.OnUnloadStarted = (rhs, lhs) => { };
-			this.OnUnloadFailed = (rhs, lhs) => { };
-			this.OnUnloadSucceeded = (rhs, lhs) => { };
+			this.OnUnloadEvent = (sender, e) => { };
+			this.OnUnloadStarted = (sender, e) => { };
+			this.OnUnloadFailed = (sender, e) => { };
+			this.OnUnloadSucceeded = (sender, e) => { };
 		}
 
 		#region Disposal handling
