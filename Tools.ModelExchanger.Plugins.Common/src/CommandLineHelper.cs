@@ -392,15 +392,14 @@ namespace Tools.ModelExchanger.Plugins.Common
                 Log.Error(Resources.LoggerName, "Could not create output arguments. Unable to parse input path, or input file does not exist.");
                 return Enumerable.Empty<string>();
             }
-            // Despite its name, this variable holds the output base name. It defaults to the input
-            // file name without its extension.
-            var extension = Path.GetFileNameWithoutExtension(inputFile.FullName);
+            // The output base name defaults to the input file name without its extension.
+            var outputName = Path.GetFileNameWithoutExtension(inputFile.FullName);
 
             if (context.ParseResult.HasOption(CommandLineHelper.OutputFileNameOption))
             {
                 var value = context.ParseResult.GetValueForOption(CommandLineHelper.OutputFileNameOption);
                 if (value != null)
-                    extension = value;
+                    outputName = value;
             }
 
             string? outputDirectory = Path.GetDirectoryName(inputFile.FullName);
@@ -492,14 +491,14 @@ namespace Tools.ModelExchanger.Plugins.Common
                         }
                         else
                         {
-                            var newIndex = FindMaxFolderIndex(new DirectoryInfo(outputDirectory));
-                            if (newIndex == 0)
+                            var maxIndex = FindMaxFolderIndex(new DirectoryInfo(outputDirectory));
+                            if (maxIndex == 0)
                             {
                                 outputDirectory += "_1";
                             }
                             else
                             {
-                                outputDirectory += $"_{newIndex + 1}";
+                                outputDirectory += $"_{maxIndex + 1}";
                             }
                             Directory.CreateDirectory(outputDirectory);
                         }
@@ -508,10 +507,10 @@ namespace Tools.ModelExchanger.Plugins.Common
                     {
                         // Later steps reuse the newest run folder created by step 1. If none
                         // carries an index, the bare "<name>_s" folder is used.
-                        var complete_output = FindMaxFolderIndex(new DirectoryInfo(outputDirectory));
-                        if (complete_output > 0)
+                        var maxIndex = FindMaxFolderIndex(new DirectoryInfo(outputDirectory));
+                        if (maxIndex > 0)
                         {
-                            outputDirectory += $"_{complete_output}";
+                            outputDirectory += $"_{maxIndex}";
                         }
                     }
                 }
@@ -519,7 +518,7 @@ namespace Tools.ModelExchanger.Plugins.Common
 
             // The free-suffix search runs once the iteration step is appended and the output
             // folder is chosen, so it checks the very file this step writes.
-            var result = CommandLineHelper.FindNextAvailableSuffix(outputDirectory ?? string.Empty, extension, outputSuffix, outputFileExtension, forceOverwrite);
+            var result = CommandLineHelper.FindNextAvailableSuffix(outputDirectory ?? string.Empty, outputName, outputSuffix, outputFileExtension, forceOverwrite);
             if (result != null)
             {
                 outputSuffix = result;
@@ -539,12 +538,12 @@ namespace Tools.ModelExchanger.Plugins.Common
             {
                 var value = context.ParseResult.GetValueForOption(CommandLineHelper.OutputFileNameOption);
                 if (value != null)
-                    extension = value;
+                    outputName = value;
             }
 
             // The file-name option carries the complete output path, not just the root name that
             // the option's description mentions; textual FBX ("fbxa") is written as ".fbx".
-            var newPath = ConstructOutputPath(outputDirectory ?? string.Empty, extension, outputSuffix, outputFileExtension);
+            var newPath = ConstructOutputPath(outputDirectory ?? string.Empty, outputName, outputSuffix, outputFileExtension);
             commandLineArguments.Add("--" + CommandLineHelper.OutputFileNameOption.LongForm());
             commandLineArguments.Add(newPath);
 
@@ -559,10 +558,10 @@ namespace Tools.ModelExchanger.Plugins.Common
             var arg = argument.TrimStart('-');
             arg = arg.TrimStart(OptionExtensionMethods._paramAbbreviations);
 
-            var shortFrom = option.ShortForm();
+            var shortForm = option.ShortForm();
             var longForm = option.LongForm();
 
-            if (arg == shortFrom || arg == longForm)
+            if (arg == shortForm || arg == longForm)
             {
                 return true;
             }
@@ -652,12 +651,12 @@ namespace Tools.ModelExchanger.Plugins.Common
                 string? errorMessage = null;
                 // Unlike the other validators, this one only checks arguments, not options.
                 // Non-string values pass.
-                if (symbolResult.Symbol is Argument option)
+                if (symbolResult.Symbol is Argument argument)
                 {
-                    var text = symbolResult.GetValueForArgument(option) as string;
+                    var text = symbolResult.GetValueForArgument(argument) as string;
                     if (text is not null && !pattern.IsMatch(text))
                     {
-                        errorMessage = $"The value for argument {option.Name} does not match regular expression constraint \"{pattern}\".";
+                        errorMessage = $"The value for argument {argument.Name} does not match regular expression constraint \"{pattern}\".";
                         Log.Error(Resources.LoggerName, errorMessage);
                     }
                 }
